@@ -1,0 +1,10 @@
+namespace MivoTro.Models
+{
+    public enum AttachmentLocalStatus
+    {
+        None,
+        Downloading,
+        Downloaded,
+        DownloadError
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace MivoTro.Services
+{
+    public interface IDownloadFile
+    {
+        void Init();
+
+        bool DownloadFileWithBrowser();
+
+        event EventHandler<EventArgs> OnResultRetrieved;
+    }
+}

@@ -1,0 +1,13 @@
+namespace MivoTro.Enums
+{
+    public enum PayslipLocalDocStatus
+    {
+        None,
+
+        Downloading,
+
+        Downloaded,
+
+        DownloadError
+    }
+}

@@ -1,0 +1,9 @@
+namespace MivoTro.Controls
+{
+    public interface ICustomMenuItem
+    {
+        string Text { get; set; }
+
+        void OnTapped();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace MivoTro.Controls.Stackem
+{
+    public interface IItemCreator
+    {
+        event EventHandler<EventArgs> ItemCreated;
+
+        bool IsAllowCreateItem { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using MivoTro.Controls;
+
+namespace MivoTro.Core
+{
+    public interface ICustomBarItemPage
+    {
+        BarItemCollection BarRightItems { get; }
+    }
+}

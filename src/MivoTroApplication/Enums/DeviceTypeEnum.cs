@@ -1,0 +1,10 @@
+namespace MivoTro.Enums
+{
+    public enum DeviceTypeEnum
+    {
+        IosTablet,
+        IosPhone,
+        Android,
+        WindowsPhone
+    }
+}

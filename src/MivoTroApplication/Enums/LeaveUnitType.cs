@@ -1,0 +1,8 @@
+namespace MivoTro.Enums
+{
+    public enum LeaveUnitType
+    {
+        Hour,
+        Day
+    }
+}

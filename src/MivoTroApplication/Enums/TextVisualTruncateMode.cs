@@ -1,0 +1,10 @@
+namespace MivoTro.Enums
+{
+    public enum TextVisualTruncateMode
+    {
+        Default,
+        End,
+        Begin,
+        Middle
+    }
+}

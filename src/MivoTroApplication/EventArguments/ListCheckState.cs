@@ -1,0 +1,9 @@
+namespace MivoTro.EventArguments
+{
+    public enum ListCheckState
+    {
+        None,
+        Partial,
+        All
+    }
+}

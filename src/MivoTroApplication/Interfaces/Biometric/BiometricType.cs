@@ -1,0 +1,9 @@
+namespace MivoTro.Interfaces
+{
+    public enum BiometricType
+    {
+        None,
+        Fingerprint,
+        FaceRecognition
+    }
+}

@@ -1,0 +1,7 @@
+namespace MivoTro.Interfaces
+{
+    public interface ICryptographyService
+    {
+        byte[] ComputeSHA256(string plainText);
+    }
+}

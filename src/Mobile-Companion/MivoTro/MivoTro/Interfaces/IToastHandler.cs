@@ -1,0 +1,11 @@
+using System;
+
+namespace MivoTro.Interfaces
+{
+    public interface IToastHandler : IDisposable
+    {
+        bool IsActive { get; }
+
+        void Dismiss ();
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace MivoTro.Exceptions
+{
+    public class BiometricConfigurationException : Exception
+    {
+        public BiometricConfigurationException()
+        {
+        }
+
+        public BiometricConfigurationException(string message)
+            : base(message)
+        { }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+namespace MivoTro.Core
+{
+    public interface IAutoDisposablePage : IDisposable
+    {
+        bool IsAutoDispose { get; }
+    }
+}
