@@ -7,7 +7,6 @@ using System.Collections.Generic;
 
 using MivoTro.Models;
 using MivoTro.Core;
-using MivoTro.Models.LandingPage;
 
 using MivoTro.ViewFactory;
 using MivoTro.Interfaces;

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using StyleManager = MivoTro.Sage;
 
 namespace MivoTro.Views
 {
@@ -507,7 +508,7 @@ namespace MivoTro.Views
                 View = _grid;
 
                 description.SetBinding(Label.TextProperty, @"Description");
-                leaveReasonCode.SetBinding(Label.TextProperty, nameof(AccountLeaveReason.LeaveReasonCode), stringFormat: @"({0})");
+                leaveReasonCode.SetBinding(Label.TextProperty, nameof(LeaveReason.LeaveReasonCode), stringFormat: @"({0})");
             }
         }
 

@@ -10,7 +10,7 @@ using MivoTro.Controls;
 using MivoTro.Controls.ApolloStyle;
 using System.Threading.Tasks;
 using MivoTro.Enums;
-using MivoTro.Dependencies;
+using static MivoTro.Sage;
 
 namespace MivoTro.Views
 {

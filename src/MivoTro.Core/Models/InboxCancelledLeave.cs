@@ -54,5 +54,20 @@ namespace MivoTro.Models
 
         public int State { get; set; }
         public string ExtraInformation { get; set; }
+
+        /// <summary>
+        /// Values of <see cref="State"/> while an approver's action is sent and then confirmed.
+        /// </summary>
+        public static class LeaveState
+        {
+            public const int ToApprove = InboxApprovalState.SubmittingApprove;
+            public const int Approved = InboxApprovalState.Approved;
+            public const int ToReject = InboxApprovalState.SubmittingReject;
+            public const int Rejected = InboxApprovalState.Rejected;
+            public const int ToReassign = InboxApprovalState.SubmittingReassign;
+            public const int Reassigned = InboxApprovalState.Reassigned;
+            public const int ToResubmit = InboxApprovalState.SubmittingResubmit;
+            public const int Resubmitted = InboxApprovalState.Resubmitted;
+        }
     }
 }

@@ -135,5 +135,15 @@ namespace MivoTro.Models
 		/// The date the leave was successfully submitted to the server.
 		/// </summary>
 		public DateTime SubmittedDate { get; set; }
+
+		/// <summary>
+		/// Values of <see cref="State"/> met when a leave is submitted (see <see cref="LeaveStatus"/>).
+		/// </summary>
+		public static class SubmissionStatus
+		{
+			public const int SubmitOfflineResubmit = LeaveStatus.Applying;
+			public const int Error = LeaveStatus.ApplicationError;
+			public const int Warning = LeaveStatus.ApplicationWarning;
+		}
 	}
 }

@@ -20,6 +20,7 @@ namespace MivoTro.Services
 		protected abstract void DeleteLocal(string documentId);
 		protected abstract Int64 GetLocalSize(string documentId);
 		protected abstract byte[] ComputeHash(Stream contentStream);
+		protected abstract string LocalFolder { get; }
 
 		public DocumentService(IDataStore dataStore)
 		{
@@ -242,6 +243,11 @@ namespace MivoTro.Services
 					return _docInfo.SessionId;
 				}
 			}
+
+			public string Owner => _docInfo.Owner;
+			public string Folder => _service.LocalFolder;
+			public string FileName => Id;
+			public string Location => Path.Combine(Folder, FileName);
 
 			public string Name
 			{

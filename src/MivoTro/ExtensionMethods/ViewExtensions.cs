@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using Xamarin.Forms;
 
 namespace MivoTro.ExtensionMethods
 {
@@ -20,7 +21,7 @@ namespace MivoTro.ExtensionMethods
     {
         private static HashSet<Xamarin.Forms.View> _animatingViews = new HashSet<Xamarin.Forms.View>();
 
-        public static void BouncyTapped(this Xamarin.Forms.View view, string path)
+        public static T BouncyTapped<T>(this T view, string path) where T : Xamarin.Forms.View
         {
             var tapGR = new Xamarin.Forms.TapGestureRecognizer() { NumberOfTapsRequired = 1 };
 
@@ -43,6 +44,7 @@ namespace MivoTro.ExtensionMethods
             tapGR.SetBinding(Xamarin.Forms.TapGestureRecognizer.CommandProperty, path);
 
             view.GestureRecognizers.Add(tapGR);
+            return view;
         }
 
         public static void BouncyTapped(this Xamarin.Forms.View view, Action<Xamarin.Forms.View> tappedAction)

@@ -123,6 +123,11 @@ namespace MivoTro.ViewFactory
             }
         }
 
+        public void RemoveLoginPageFromStack()
+        {
+            // no login page is kept on the master-detail stack: SetAsync replaces the detail page
+        }
+
         public async Task<TViewModel> SetAsync<TViewModel>(object stateObject, bool animated = false) where TViewModel : class, IViewModel
         {
             return await SetAsync<TViewModel>("SetAsyncStateObject", null, stateObject, animated);

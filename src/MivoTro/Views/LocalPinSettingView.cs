@@ -3,12 +3,11 @@ using MivoTro.Controls;
 using MivoTro.Controls.ApolloStyle;
 using MivoTro.ExtensionMethods;
 using MivoTro.ViewModels;
-using MivoTro.ViewModels.Interfaces;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using static Sage.Sage;
+using static MivoTro.Sage;
 
 namespace MivoTro.Views
 {

@@ -18,7 +18,7 @@ namespace MivoTro.ApiProviders
 
         Task<List<LeaveReason>> GetLeaveReasonsAsync(CancellationToken cancellationToken, int leaveTypeId);
 
-        Task<List<LeaveApplication>> GetLeaveEntriesAsync(CancellationToken cancellationToken, DateTime? fromDate, DateTime? toDate);
+        Task<List<LeaveApplication>> GetLeaveEntriesAsync(CancellationToken cancellationToken, DateTime? fromDate, DateTime? toDate = null);
 
         Task<LeaveApplicationResponse> SubmitLeaveApplicationAsync(CancellationToken cancellationToken, LeaveApplication leaveApplication, bool igoreWarnings);
 

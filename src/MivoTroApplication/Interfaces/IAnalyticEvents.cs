@@ -14,7 +14,7 @@ namespace MivoTro.Interfaces
 
         void LocalPinRemove();
 
-        void LeaveApplication(LeaveApplication leave, bool isResubmit);
+        void LeaveApplication(LeaveApplication leave, bool isResubmit = false);
 
         void LeaveCancellation(LeaveApplication leave);
 

@@ -8,6 +8,11 @@ namespace MivoTro.Interfaces
     {
         string Id { get; }
 
+        /// <summary>
+        /// Session identifier of the owner of this local document.
+        /// </summary>
+        string SessionId { get; }
+
         string Owner { get; }
         string Folder { get; }
         string FileName { get; }

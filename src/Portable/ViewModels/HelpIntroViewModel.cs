@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Autofac;
-using MivoTro.Session;
 using MivoTro.ViewFactory;
 using Xamarin.Forms;
 using Plugin.Permissions;

@@ -1,6 +1,3 @@
-using MivoTro.Core.Globalization;
-using MivoTro.Models.Mobile;
-using MivoTro.Views.Abstract;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -10,11 +7,11 @@ using MivoTro.EventArguments;
 using MivoTro.Controls.ApolloStyle;
 using MivoTro.Converters;
 using MivoTro.ExtensionMethods;
-using MivoTro.Helpers;
+using DynamicResource = MivoTro.Sage;
 
 namespace MivoTro.Views
 {
-    public class InboxLeaveView : CustomPage, IViewModelOperationSucceededListener
+    public class InboxLeaveView : BasePage, IViewModelOperationSucceededListener
     {
         private InboxLeaveViewModel _viewModel;
 

@@ -201,7 +201,8 @@ namespace MivoTro.Controls.Stackem
         /// </summary>
         private int _decimalPlaces;
 
-        public NumericEntryStackem(bool allowNullValue = false)
+        /// <param name="hasUnitsDescription">Whether the stackem shows its own units description; it shows none, so callers place their own label beside it.</param>
+        public NumericEntryStackem(bool allowNullValue = false, bool hasUnitsDescription = false)
         {
             uxEntry.TextChanged += UxEntry_TextChanged;
             uxEntry.Unfocused += UxEntry_Unfocused;

@@ -156,7 +156,7 @@ namespace MivoTro.ViewModels
             }
             catch (Exception ex)
             {
-                await this.NotifyOperationFailed(message: ex.Message);
+                await this.NotifyOperationFailed(null, ex.Message);
                 await this.NavigationCoordinator.PopAsync();
             }
             finally
@@ -177,7 +177,7 @@ namespace MivoTro.ViewModels
 
                 if (this._registrationInfo == null)
                 {
-                    await this.NotifyOperationFailed(message: "Invalid QR Code.");
+                    await this.NotifyOperationFailed(null, "Invalid QR Code.");
                     await this.NavigationCoordinator.PopAsync();
                     return;
                 }
@@ -187,7 +187,7 @@ namespace MivoTro.ViewModels
             }
             catch (Exception ex)
             {
-                await this.NotifyOperationFailed(message: ex.Message);
+                await this.NotifyOperationFailed(null, ex.Message);
                 await this.NavigationCoordinator.PopAsync();
             }
             finally

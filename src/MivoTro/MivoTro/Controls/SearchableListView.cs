@@ -283,11 +283,11 @@ namespace MivoTro.Controls
                     BackgroundColor = Color.Transparent,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Children = { 
-                        uxSearchBar = new SearchBar
+                        (uxSearchBar = new SearchBar
                         { 
                             Style = UxSearchBarStyle(),
                             BackgroundColor = Color.White,
-                        },
+                        }),
                     },
                 }
             );

@@ -5,10 +5,11 @@ using MivoTro.EventArguments;
 using MivoTro.ExtensionMethods;
 using MivoTro.ViewModels;
 using Xamarin.Forms;
+using static MivoTro.Sage;
 
 namespace MivoTro.Views
 {
-    public class InboxCancelledLeaveView : CustomPage, IViewModelOperationSucceededListener
+    public class InboxCancelledLeaveView : BasePage, IViewModelOperationSucceededListener
     {
         private InboxCancelledLeaveViewModel _viewModel;
 

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using Autofac;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
-using MivoTro.Models.Common;
 using Xamarin.Forms;
 
 namespace MivoTro.ViewModels

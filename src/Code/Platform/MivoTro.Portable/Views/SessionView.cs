@@ -5,7 +5,6 @@ using MivoTro.Converters;
 using MivoTro.ExtensionMethods;
 using MivoTro.ViewModels;
 using Xamarin.Forms;
-using ApolloButton = MivoTro.Controls.ApolloStyle.ApolloButton;
 
 namespace MivoTro.Views
 {
@@ -53,7 +52,7 @@ namespace MivoTro.Views
                 HorizontalOptions = LayoutOptions.Center,
                 BackgroundColor = ApolloColors.PrimaryLightGray,
                 BorderWidth = 5,
-            }.SetBinding(Image.SourceProperty, "EmployeePhoto"), 0,1,1,2);
+            }.Bind(Image.SourceProperty, "EmployeePhoto"), 0,1,1,2);
 
             currentGrid.Children.Add(new StackLayout
             {
@@ -67,14 +66,14 @@ namespace MivoTro.Views
                         {
                             Style = Sage.TextStyle,
                             LineBreakMode = LineBreakMode.TailTruncation,
-                        }.SetBinding(Label.TextProperty, "UserName", BindingMode.Default, new StringFormatConverter("User Name: {0}")),
+                        }.Bind(Label.TextProperty, "UserName", BindingMode.Default, new StringFormatConverter("User Name: {0}")),
 
                         //CompanyName
                         new Label
                         {
                             Style = Sage.TextStyle,
                             LineBreakMode = LineBreakMode.TailTruncation,
-                        }.SetBinding(Label.TextProperty, "CompanyName", BindingMode.Default, new StringFormatConverter("Company: {0}"))
+                        }.Bind(Label.TextProperty, "CompanyName", BindingMode.Default, new StringFormatConverter("Company: {0}"))
                     }
             }, 1, 2, 1, 2);
 
@@ -117,7 +116,7 @@ namespace MivoTro.Views
                 HeightRequest = ApolloImageSizes.StandardIcon,
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.Center,
-            }.SetBinding(Image.IsVisibleProperty, "CanSwitchSession"), 0, 1, 1, 2);
+            }.Bind(Image.IsVisibleProperty, "CanSwitchSession"), 0, 1, 1, 2);
 
             //Option Change User
             var changeUserLayout = new StackLayout
@@ -143,7 +142,7 @@ namespace MivoTro.Views
                         VerticalOptions = LayoutOptions.Center,
                     }
                 }
-            }.BouncyTapped("ChangeSessionCommand").SetBinding(StackLayout.IsVisibleProperty, "CanSwitchSession");
+            }.BouncyTapped("ChangeSessionCommand").Bind(StackLayout.IsVisibleProperty, "CanSwitchSession");
             optionsGrid.Children.Add(changeUserLayout, 1, 2, 1, 2);
 
             optionsGrid.Children.Add(new Image

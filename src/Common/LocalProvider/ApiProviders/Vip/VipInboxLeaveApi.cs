@@ -10,7 +10,7 @@ using MivoTro.Enums;
 using MivoTro.ExtensionMethods;
 using MivoTro.Interfaces;
 using MivoTro.Models;
-using MivoTro.Services.DocumentService;
+using static MivoTro.Services.DocumentService;
 using MivoTro.Utility;
 
 namespace MivoTro.ApiProviders.Vip

@@ -73,10 +73,10 @@ namespace MivoTro.Utility
         /** Return the result of the Sync operation, Starting one if inoperative. Or if a Sync is 
          *  already in progress, simply return it's task result.
          **/
-        public async Task<TResult> GetResultAsync(bool forceResync)
+        public async Task<TResult> GetResultAsync(bool forceSync = false)
         {
             TResult result;
-            if(!forceResync && TryGetLocalResult(out result))
+            if(!forceSync && TryGetLocalResult(out result))
             {
                 return result;
             }

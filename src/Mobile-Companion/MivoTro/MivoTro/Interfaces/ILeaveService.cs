@@ -19,7 +19,7 @@ namespace MivoTro.Interfaces
 
         string CurrentSessionId { get; }
 
-        Task SubmitLeaveApplication(int leaveId, bool suppressWarning);
+        Task SubmitLeaveApplication(int leaveId, bool suppressWarning = false);
 
         Task SubmitLeaveCancellation(int leaveId);
 

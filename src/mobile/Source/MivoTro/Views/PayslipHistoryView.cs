@@ -6,6 +6,7 @@ namespace MivoTro.Views
     using Xamarin.Forms;
     using Controls.ApolloStyle;
     using ViewModels;
+    using static MivoTro.Sage;
 
     public class PayslipHistoryView : BasePage, IViewModelOperationSucceededListener
     {

@@ -3,7 +3,6 @@ using MivoTro.Exceptions;
 using MivoTro.ExtensionMethods;
 using MivoTro.Core;
 using MivoTro.Interfaces;
-using MivoTro.Monitors;
 using MivoTro.ViewFactory;
 using System;
 using System.Text;

@@ -8,6 +8,7 @@ using MivoTro.Controls;
 
 using Autofac;
 using MivoTro.ExtensionMethods;
+using static MivoTro.Sage;
 
 namespace MivoTro.Views
 {

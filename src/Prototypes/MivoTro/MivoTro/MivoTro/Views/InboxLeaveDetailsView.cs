@@ -8,6 +8,7 @@ using MivoTro.Enums;
 using MivoTro.ExtensionMethods;
 using MivoTro.ViewModels;
 using Xamarin.Forms;
+using static MivoTro.Sage;
 
 namespace MivoTro.Views
 {

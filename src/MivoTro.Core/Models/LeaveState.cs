@@ -1,0 +1,14 @@
+namespace MivoTro.Models
+{
+    /// <summary>
+    /// Values of <see cref="LeaveApplication.State"/> that the leave service acts on (see <see cref="LeaveStatus"/>).
+    /// </summary>
+    public static class LeaveState
+    {
+        public const int NotSubmitted = LeaveStatus.Applying;
+        public const int Open = LeaveStatus.ApplicationSuccess;
+        public const int Cancelled = LeaveStatus.Cancelled;
+        public const int Cancelling = LeaveStatus.Cancelling;
+        public const int Deleting = LeaveStatus.Cancelling;
+    }
+}

@@ -1,0 +1,8 @@
+using MivoTro.Models;
+
+namespace MivoTro.Interfaces
+{
+    public interface IInboxLeaveService : IInboxService<InboxLeave>
+    {
+    }
+}
