@@ -1,0 +1,1 @@
+namespace MivoTro.Phone { static class P { static void Main() {} } }

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Autofac;
+using Microsoft.AspNetCore.Builder;
+using MivoTro.ApiProviders.Vip;
+using MivoTro.Interfaces;
+using MivoTro.Ioc;
+using MivoTro.Phone;
+using MivoTro.Services;
+using VipServer;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MivoTro.Tests
+{
+    /// <summary>The server replacement, started in-process on a free loopback port, and a fresh data folder for the phone.</summary>
+    public sealed class Server : IAsyncDisposable
+    {
+        public WebApplication App { get; private set; }
+        public string DataFolder { get; private set; }
+
+        public static async Task<Server> StartAsync(params string[] args)
+        {
+            var server = new Server { DataFolder = Path.Combine(Path.GetTempPath(), "mivotro-tests", Guid.NewGuid().ToString("N")) };
+            LocalFolder.Path = server.DataFolder;
+            server.App = VipServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" }.Concat(args).ToArray());
+            await server.App.StartAsync();
+            return server;
+        }
+
+        public VipState State => (VipState)App.Services.GetService(typeof(VipState));
+
+        public string QrText(string userName) => VipServerApp.QrTextFor(App, userName);
+
+        /// <summary>The app's services as the container joins them, without the pages.</summary>
+        public IContainer BuildContainer()
+        {
+            var builder = new ContainerBuilder();
+            Bootstrapper.RegisterPlatform(builder);
+            builder.RegisterModule<IocModule>();
+            var container = builder.Build();
+            container.Resolve<IApiService>().RegisterProvider<VipApiProvider>();
+            return container;
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            await App.StopAsync();
+            await App.DisposeAsync();
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+    }
+}
