@@ -22,7 +22,7 @@ namespace ZXing.Net.Mobile.Forms
 
         public MobileBarcodeScanningOptions Options { get; set; } = new MobileBarcodeScanningOptions();
         public bool IsScanning { get; set; }
-        public bool IsAnalyzing { get; set; }
+        public bool IsAnalyzing { get; set; } = true;
 
         public void AutoFocus()
         {

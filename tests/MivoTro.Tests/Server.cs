@@ -46,6 +46,26 @@ namespace MivoTro.Tests
             return container;
         }
 
+        /// <summary>A phone on this server's data folder, its dialogs answered only by <see cref="PhoneHost.Answer"/>.</summary>
+        public PhoneHost StartPhone()
+        {
+            Terminal.In = new StringReader(string.Empty);
+            Terminal.Out = new StringWriter();
+            var phone = new PhoneHost();
+            phone.Start(DataFolder);
+            return phone;
+        }
+
+        /// <summary>Registers the phone for a user as a person does: Get Started, Skip, scan, tick the T&amp;C box, Accept.</summary>
+        public string Register(PhoneHost phone, string userName)
+        {
+            phone.Execute("tap 1");
+            phone.Execute("tap 2");
+            phone.Execute("scan " + QrText(userName));
+            phone.Execute("toggle 4");
+            return phone.Execute("tap 5");
+        }
+
         public async ValueTask DisposeAsync()
         {
             await App.StopAsync();

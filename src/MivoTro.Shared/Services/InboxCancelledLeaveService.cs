@@ -68,7 +68,7 @@ namespace MivoTro.Services
 
 		public bool GetResubmitPermission()
 		{
-			var resubmitPermission = _dataStore.GetAccessRights(_currentSession.Id, "InboxLeaveResubmit");
+			var resubmitPermission = _dataStore.GetAccessRights(_currentSession.Id, "InboxCancelledLeaveResubmit");
 			return resubmitPermission == AccessRightFlags.Full;
 		}
 

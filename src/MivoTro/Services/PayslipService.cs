@@ -327,7 +327,7 @@ namespace MivoTro.Services
 						// clean up document
 						if(payslip.LocalDocStatus == PayslipLocalDocStatus.None || payslip.LocalDocStatus == PayslipLocalDocStatus.DownloadError)
 						{
-							_service.DeletePayslipDocument(payslip.PayslipID);
+							_service.DeletePayslipDocument(payslip.Id);
 
 							// entry will either be replaced later or not; delete it
 							_service._dataStore.DeleteData(payslip);

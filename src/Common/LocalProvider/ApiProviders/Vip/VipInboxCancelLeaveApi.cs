@@ -112,7 +112,7 @@ namespace MivoTro.ApiProviders.Vip
             public async Task<ApprovalItemResponse> SubmitApproveItemAsync(CancellationToken cancellationToken, InboxCancelledLeave item)
             {
                 var message = await _session.HttpPutAsync($"api/workflow/approveStep/{item.ProcessID}/{item.StepApproverID}/{item.WorkflowBOID}/{item.WorkflowTypeID}", cancellationToken, 
-                    new DtoVipWorkflowComment{ Comment = item.Comment })
+                    new DtoVipWorkflowComment{ Comment = item.ApproverComment })
                     .GetResultAsync();
 
                 if (string.IsNullOrEmpty(message))
@@ -128,7 +128,7 @@ namespace MivoTro.ApiProviders.Vip
             public async Task<ApprovalItemResponse> SubmitDeclineItemAsync(CancellationToken cancellationToken, InboxCancelledLeave item)
             {
                 var message = await _session.HttpPutAsync($"api/workflow/declineStep/{item.ProcessID}/{item.StepApproverID}/{item.WorkflowBOID}/{item.WorkflowTypeID}", cancellationToken,
-                    new DtoVipWorkflowComment { Comment = item.Comment })
+                    new DtoVipWorkflowComment { Comment = item.ApproverComment })
                     .GetResultAsync();
 
                 if (string.IsNullOrEmpty(message))
@@ -150,7 +150,7 @@ namespace MivoTro.ApiProviders.Vip
             public async Task<ApprovalItemResponse> SubmitResubmitItemAsync(CancellationToken cancellationToken, InboxCancelledLeave item)
             {
                 var message = await _session.HttpPutAsync($"api/workflow/resubmitStepApprover/{item.ProcessID}/{item.StepApproverID}/{item.WorkflowBOID}/{item.WorkflowTypeID}", cancellationToken,
-                    new DtoVipWorkflowComment { Comment = item.Comment })
+                    new DtoVipWorkflowComment { Comment = item.ApproverComment })
                     .GetResultAsync();
 
                 if (string.IsNullOrEmpty(message))
