@@ -120,7 +120,7 @@ namespace MivoTro.Phone
                         return target == null ? $"There is no {verb} item {rest}." : Run(() => Tap(target));
                     }
                 case "scan":
-                    return rest.Length == 0 ? "scan TEXT: what does the camera see?" : Run(() => Scan(rest));
+                    return rest.Length == 0 ? "scan TEXT: what does the camera see? (\"\" for an empty code)" : Run(() => Scan(rest == "\"\"" ? "" : rest));
                 case "refresh":
                     {
                         var target = rest.Length == 0 ? _screen?.Targets.FirstOrDefault(t => IsRefreshable(t.Element)) : Find(_screen, rest, false);

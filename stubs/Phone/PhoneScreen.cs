@@ -140,6 +140,8 @@ namespace MivoTro.Phone
                 return menu.Text;
             if (element is Image image && image.Source is FileImageSource file && !string.IsNullOrEmpty(file.File))
                 return $"(image {file.File})";
+            if (new[] { element }.Concat(Descendants(element)).OfType<BoxView>().FirstOrDefault() is BoxView box)
+                return $"({element.GetType().Name}: {ColorName(box.BackgroundColor)})";
             return !string.IsNullOrEmpty(element.AutomationId) ? element.AutomationId : $"({element.GetType().Name})";
         }
 
@@ -182,6 +184,10 @@ namespace MivoTro.Phone
                     return Enumerable.Empty<Element>();
             }
         }
+
+        /// <summary>The name of a colour (Red, LimeGreen, ...) as the person would call it, else its value.</summary>
+        static string ColorName(Color color) => typeof(Color).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+            .FirstOrDefault(f => f.FieldType == typeof(Color) && color.Equals(f.GetValue(null)))?.Name ?? color.ToString();
 
         static bool IsShown(Element element) => element != null && (!(element is VisualElement visual) || visual.IsVisible);
 
@@ -243,6 +249,9 @@ namespace MivoTro.Phone
                     return;
                 case Switch toggle:
                     Item(toggle, $"(switch{Name(toggle)}) {(toggle.IsToggled ? "on" : "off")}" + enabled);
+                    return;
+                case Image picture when picture.Source is StreamImageSource && !IsTappable(picture):
+                    Line("(photo)");
                     return;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)

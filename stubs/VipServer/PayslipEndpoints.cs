@@ -26,10 +26,13 @@ namespace VipServer
                         .ToList());
             });
 
-            api.MapGet("/payslips/{id:int}.pdf", (HttpContext context, int id) =>
+            api.MapGet("/payslips/{id:int}.pdf", (HttpContext context, int id, string type) =>
             {
                 var me = VipServerApp.Me(context);
-                var payslip = state.Payslips.FirstOrDefault(p => p.Id == id && p.Employee == me) ?? throw new ApiError(404, "Payslip not found.");
+                Payslip payslip;
+                lock (state.Sync)
+                    payslip = state.Payslips.FirstOrDefault(p => p.Id == id && p.Employee == me && (string.IsNullOrEmpty(type) || p.PayslipType.Contains(type)))
+                        ?? throw new ApiError(404, "Payslip not found.");
                 return Results.File(Pdf.Build(PayslipLines(state, payslip)), "application/pdf", payslip.PayRun.Trim() + payslip.Period.ToString("yyyyMMdd") + ".pdf");
             });
         }
@@ -44,7 +47,7 @@ namespace VipServer
             var deductions = e.Deductions.Sum(l => l.Amount);
             return new[]
             {
-                state.Data.Company.Name, "PAYSLIP - " + payslip.Period.ToString("MMMM yyyy", CultureInfo.InvariantCulture), "",
+                state.Data.Company.Name, payslip.Description.ToUpperInvariant(), "",
                 "Employee:   " + e.EmployeeCode + " - " + e.DisplayName, "Position:   " + e.PositionDescription,
                 "Pay run:    " + payslip.PayRun, "Period end: " + payslip.Period.ToString("yyyy-MM-dd"), "", "Earnings"
             }.Concat(e.Earnings.Select(Line)).Concat(new[] { "Deductions" }).Concat(e.Deductions.Select(Line)).Concat(new[]

@@ -48,7 +48,7 @@ namespace VipServer
     {
         public CompanyData Company = new CompanyData();
         public string SecurityKey = "MivoTro.Sage300People.Mobile", PeopleVersion = "17.2.3.0";
-        public int QrValidDays = 30, PayslipMonths = 6;
+        public int QrValidDays = 30, PayslipMonths = 6, ConsolidatedPayslipMonths;
         public List<HolidayData> PublicHolidays = new List<HolidayData>(), EasterHolidays = new List<HolidayData>();
         public List<LeaveTypeData> LeaveTypes = new List<LeaveTypeData>();
         public List<Employee> Employees = new List<Employee>();
@@ -106,6 +106,7 @@ namespace VipServer
         public string Version;
         public DateTime QrExpiry, CalendarStart, CalendarEnd;
         public readonly Dictionary<DateTime, string> Holidays = new Dictionary<DateTime, string>();
+        public readonly HashSet<DateTime> HalfDays = new HashSet<DateTime>();
         public readonly Dictionary<string, DeviceSession> Sessions = new Dictionary<string, DeviceSession>();
         public readonly List<LeaveTransaction> Leaves = new List<LeaveTransaction>();
         public readonly Dictionary<int, WorkflowProcess> Processes = new Dictionary<int, WorkflowProcess>();
@@ -145,6 +146,13 @@ namespace VipServer
                         Id = state.NextId(), Employee = employee, Period = period, PayRun = employee.PayRun ?? "Monthly", Type = "Normal",
                         Description = "Payslip " + period.ToString("MMMM yyyy", CultureInfo.InvariantCulture), PayslipType = new[] { "Payslips" }
                     });
+                    // The latest months also have a consolidated payslip (all pay runs of the month together).
+                    if (i <= state.Data.ConsolidatedPayslipMonths)
+                        state.Payslips.Add(new Payslip
+                        {
+                            Id = state.NextId(), Employee = employee, Period = period, PayRun = employee.PayRun ?? "Monthly", Type = "Consolidated",
+                            Description = "Consolidated Payslip " + period.ToString("MMMM yyyy", CultureInfo.InvariantCulture), PayslipType = new[] { "Consolidated Payslips" }
+                        });
                 }
             }
             return state;
@@ -168,9 +176,9 @@ namespace VipServer
 
         #region Calendar and units
 
-        /// <summary>Working-day fraction of a date: 1 on weekdays, 0 on weekends and public holidays.</summary>
+        /// <summary>Working-day fraction of a date: 1 on weekdays, 0.5 on half days, 0 on weekends and public holidays.</summary>
         public decimal DayType(DateTime date) =>
-            date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday || Holidays.ContainsKey(date.Date) ? 0m : 1m;
+            date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday || Holidays.ContainsKey(date.Date) ? 0m : HalfDays.Contains(date.Date) ? 0.5m : 1m;
 
         public decimal ComputeUnits(LeaveTypeData type, Employee employee, DateTime from, DateTime to)
         {

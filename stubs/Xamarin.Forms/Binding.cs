@@ -67,7 +67,7 @@ namespace Xamarin.Forms
         readonly Binding _binding;
         readonly string[] _parts;
         readonly List<(INotifyPropertyChanged Source, PropertyChangedEventHandler Handler)> _subscriptions = new List<(INotifyPropertyChanged, PropertyChangedEventHandler)>();
-        bool _pushing;
+        bool _pushing, _changedWhilePushing;
 
         public BindingExpression(BindableObject target, BindableProperty property, Binding binding)
         {
@@ -147,6 +147,12 @@ namespace Xamarin.Forms
             {
                 _pushing = false;
             }
+            // The source changed the value again while taking it (e.g. a dialog answered at once): show that.
+            if (_changedWhilePushing)
+            {
+                _changedWhilePushing = false;
+                Apply(LastContext);
+            }
         }
 
         public void Unapply()
@@ -193,7 +199,10 @@ namespace Xamarin.Forms
         void OnSourceChanged()
         {
             if (_pushing)
+            {
+                _changedWhilePushing = true;
                 return;
+            }
             Apply(LastContext);
         }
 

@@ -35,6 +35,26 @@ namespace MivoTro.Tests
 
         public string QrText(string userName) => VipServerApp.QrTextFor(App, userName);
 
+        /// <summary>Runs the app's code on one UI thread, as the phone does (the app's data store is not used from two threads at once).</summary>
+        public static async Task OnUiThread(Func<Task> body)
+        {
+            using var ui = new UiThread();
+            var done = new TaskCompletionSource();
+            ui.Post(async _ =>
+            {
+                try
+                {
+                    await body();
+                    done.SetResult();
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            }, null);
+            await done.Task;
+        }
+
         /// <summary>The app's services as the container joins them, without the pages.</summary>
         public IContainer BuildContainer()
         {
@@ -46,22 +66,26 @@ namespace MivoTro.Tests
             return container;
         }
 
-        /// <summary>A phone on this server's data folder, its dialogs answered only by <see cref="PhoneHost.Answer"/>.</summary>
-        public PhoneHost StartPhone()
+        /// <summary>A phone on this server's data folder (or another one: a second phone), its dialogs answered only by <see cref="PhoneHost.Answer"/>.</summary>
+        public PhoneHost StartPhone(string folder = null)
         {
             Terminal.In = new StringReader(string.Empty);
             Terminal.Out = new StringWriter();
             var phone = new PhoneHost();
-            phone.Start(DataFolder);
+            phone.Start(folder ?? DataFolder);
             return phone;
         }
 
-        /// <summary>Registers the phone for a user as a person does: Get Started, Skip, scan, tick the T&amp;C box, Accept.</summary>
-        public string Register(PhoneHost phone, string userName)
+        /// <summary>Registers the phone for a user as a person does: Get Started, Skip, scan, tick the T&amp;C box, Accept.
+        /// With a <paramref name="cable"/>, the phone reaches the server through it.</summary>
+        public string Register(PhoneHost phone, string userName, Cable cable = null)
         {
+            string qrText;
+            lock (State.Sync)
+                qrText = cable == null ? QrText(userName) : State.QrText(State.FindUser(userName), $"http://127.0.0.1:{cable.Port}/");
             phone.Execute("tap 1");
             phone.Execute("tap 2");
-            phone.Execute("scan " + QrText(userName));
+            phone.Execute("scan " + qrText);
             phone.Execute("toggle 4");
             return phone.Execute("tap 5");
         }

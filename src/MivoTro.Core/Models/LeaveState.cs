@@ -8,7 +8,7 @@ namespace MivoTro.Models
         public const int NotSubmitted = LeaveStatus.Applying;
         public const int Open = LeaveStatus.ApplicationSuccess;
         public const int Cancelled = LeaveStatus.Cancelled;
-        public const int Cancelling = LeaveStatus.Cancelling;
+        /// <summary>A cancellation asked for on the phone and not yet confirmed by the server (the sync re-sends it).</summary>
         public const int Deleting = LeaveStatus.Cancelling;
     }
 }

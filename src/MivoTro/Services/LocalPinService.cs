@@ -83,6 +83,7 @@ namespace MivoTro.Services
 
 			_sessionService.SetLocalPin(_sessionService.ActiveSession.Id, null);
 			IsActiveSessionPinEnabled = _sessionService.IsPinEnabled(_sessionService.ActiveSession.Id);
+			SetActiveSessionFingerprintEnrollment(false);
 		}
 
         public Task SetActiveSessionFingerprintEnrollment(bool enroll)

@@ -510,10 +510,10 @@ namespace MivoTro.ViewModels
         {
             await GuardExceptionAsync(async () =>
             {
-                IsLoading = true;
-
                 if (!await IsLeaveDataValid())
                     return;
+
+                IsLoading = true;
 
                 if (LeaveApplication == null)
                 {

@@ -201,8 +201,8 @@ public class LeaveService : ILeaveService {
         if (leaveSubmission == null) return;
         if (leaveSubmission.LeaveTransactionID <= 0) return;
 
-        // if it's already cancelling or it's actually fully cancelled, don't cancel any more
-        if (leaveSubmission.State == LeaveState.Cancelling) return;
+        // if it's actually fully cancelled, don't cancel any more
+        // (the history page marks the leave Deleting before it calls this, so that the sync re-sends it if this call fails)
         if (leaveSubmission.State == LeaveState.Cancelled) return;
 
         // cancel it

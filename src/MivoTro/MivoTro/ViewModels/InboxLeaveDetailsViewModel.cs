@@ -61,6 +61,7 @@ namespace MivoTro.ViewModels
                 if (SetProperty(ref _inboxComments, value))
                 {
                     Leave.ApproverComment = value;
+                    _dataStore.SaveInboxLeave(Leave);
                 }
             }
         }

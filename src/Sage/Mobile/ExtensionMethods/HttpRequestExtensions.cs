@@ -75,6 +75,11 @@ namespace MivoTro.ExtensionMethods
 
                 throw;
             }
+            catch (HttpRequestException unreachableEx) when (unreachableEx.StatusCode == null)
+            {
+                // The server could not be reached (Xamarin's handler reported this as a WebException; .NET does not).
+                throw new WebException(unreachableEx.Message, unreachableEx);
+            }
         }
 
         public static async Task<string> GetResultAsync(this Task<HttpResponseMessage> responseTask)

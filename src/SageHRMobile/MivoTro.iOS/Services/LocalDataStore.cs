@@ -456,7 +456,9 @@ namespace MivoTro.Services
 				_database.Table<Payslip>().Delete(d => d.SessionId == sessionId);
 				_database.Table<UserContactDetails>().Delete(d => d.SessionId == sessionId);
 				_database.Table<UserPersonalDetails>().Delete(d => d.SessionId == sessionId);
-				_database.Table<LeaveAttachment>().Delete(d => d.SessionId == sessionId);
+				_database.Table<InboxLeave>().Delete(d => d.SessionId == sessionId);
+				_database.Table<InboxCancelledLeave>().Delete(d => d.SessionId == sessionId);
+				_database.Table<EmployeePhoto>().Delete(d => d.SessionId == sessionId);
 				_database.Table<InboxLeaveAttachment>().Delete(d => d.SessionId == sessionId);
 
 				foreach (var docId in _database.Table<DocumentRecord>().Where(d => d.SessionId == sessionId).ToArray().Select(d => d.Id))

@@ -40,6 +40,7 @@ namespace MivoTro.ViewModels
                 if (SetProperty(ref _inboxComments, value))
                 {
                     Leave.ApproverComment = value;
+                    _dataStore.SaveInboxCancelledLeave(Leave);
                 }
             }
         }

@@ -62,7 +62,7 @@ namespace MivoTro.Controls.Stackem
         #endregion // Private Members
 
         #region Public Members
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create<ComboBox, object>(p => p.SelectedItem, null, BindingMode.OneWayToSource, null, SelectedItemPropertyBindingPropertyChanged);
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create<ComboBox, object>(p => p.SelectedItem, null, BindingMode.TwoWay, null, SelectedItemPropertyBindingPropertyChanged);
 
 
         public object SelectedItem
@@ -99,9 +99,9 @@ namespace MivoTro.Controls.Stackem
             }
         }
 
-        public static readonly BindableProperty IsComboListRefreshingProperty = BindableProperty.Create<ComboBox, bool>(p => p.IsComboListRefreshing, false, BindingMode.OneWayToSource);
+        public static readonly BindableProperty IsComboListRefreshingProperty = BindableProperty.Create<ComboBox, bool>(p => p.IsComboListRefreshing, false, BindingMode.TwoWay);
 
-        public static readonly BindableProperty ListingSourceProperty = BindableProperty.Create<ComboBox, System.Collections.IEnumerable>(p => p.ListingSource, null, BindingMode.OneWayToSource);
+        public static readonly BindableProperty ListingSourceProperty = BindableProperty.Create<ComboBox, System.Collections.IEnumerable>(p => p.ListingSource, null, BindingMode.OneWay);
 
         public System.Collections.IEnumerable ListingSource
         {
@@ -223,8 +223,8 @@ namespace MivoTro.Controls.Stackem
                 IsListPullToRefreshEnabled = true
             };
 
-            uxSearchableListView.SetBinding(SearchableListView.IsListRefreshingProperty, new Binding(nameof(IsComboListRefreshing), BindingMode.OneWayToSource, source: this)); ;
-            uxSearchableListView.SetBinding(SearchableListView.ListingSourceProperty, new Binding(nameof(ListingSource), BindingMode.OneWayToSource, source: this));
+            uxSearchableListView.SetBinding(SearchableListView.IsListRefreshingProperty, new Binding(nameof(IsComboListRefreshing), BindingMode.TwoWay, source: this)); ;
+            uxSearchableListView.SetBinding(SearchableListView.ListingSourceProperty, new Binding(nameof(ListingSource), BindingMode.OneWay, source: this));
 
             uxSearchableListView.ListRefreshing += UxSearchableListView_ListRefreshing;
 
