@@ -14,8 +14,7 @@ namespace Xamarin.Forms
         Default,
         TwoWay,
         OneWay,
-        OneWayToSource,
-        OneTime
+        OneWayToSource
     }
 
     public sealed class BindableProperty
@@ -31,11 +30,9 @@ namespace Xamarin.Forms
         public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
         public delegate bool ValidateValueDelegate<in TPropertyType>(BindableObject bindable, TPropertyType value);
 
-        public static readonly object UnsetValue = new object();
-
         BindableProperty(string propertyName, Type returnType, Type declaringType, object defaultValue, BindingMode defaultBindingMode,
             ValidateValueDelegate validateValue, BindingPropertyChangedDelegate propertyChanged, BindingPropertyChangingDelegate propertyChanging,
-            CoerceValueDelegate coerceValue, CreateDefaultValueDelegate defaultValueCreator, bool isAttached)
+            CoerceValueDelegate coerceValue, CreateDefaultValueDelegate defaultValueCreator)
         {
             if (propertyName == null)
                 throw new ArgumentNullException(nameof(propertyName));
@@ -55,7 +52,6 @@ namespace Xamarin.Forms
             PropertyChanging = propertyChanging;
             CoerceValue = coerceValue;
             DefaultValueCreator = defaultValueCreator;
-            IsAttached = isAttached;
         }
 
         public string PropertyName { get; }
@@ -63,8 +59,6 @@ namespace Xamarin.Forms
         public Type DeclaringType { get; }
         public object DefaultValue { get; }
         public BindingMode DefaultBindingMode { get; }
-        public bool IsReadOnly => false;
-        internal bool IsAttached { get; }
         internal ValidateValueDelegate ValidateValue { get; }
         internal BindingPropertyChangedDelegate PropertyChanged { get; }
         internal BindingPropertyChangingDelegate PropertyChanging { get; }
@@ -77,7 +71,7 @@ namespace Xamarin.Forms
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
             return new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue,
-                propertyChanged, propertyChanging, coerceValue, defaultValueCreator, false);
+                propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
         }
 
         [Obsolete("Create<> (generic) is obsolete as of version 2.1.0 and is no longer supported.")]
@@ -100,8 +94,7 @@ namespace Xamarin.Forms
                 propertyChanged == null ? null : (BindingPropertyChangedDelegate)((b, o, n) => propertyChanged(b, (TPropertyType)o, (TPropertyType)n)),
                 propertyChanging == null ? null : (BindingPropertyChangingDelegate)((b, o, n) => propertyChanging(b, (TPropertyType)o, (TPropertyType)n)),
                 coerceValue == null ? null : (CoerceValueDelegate)((b, v) => coerceValue(b, (TPropertyType)v)),
-                defaultValueCreator == null ? null : (CreateDefaultValueDelegate)(b => defaultValueCreator((TDeclarer)b)),
-                false);
+                defaultValueCreator == null ? null : (CreateDefaultValueDelegate)(b => defaultValueCreator((TDeclarer)b)));
         }
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue,
@@ -110,7 +103,7 @@ namespace Xamarin.Forms
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
             return new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue,
-                propertyChanged, propertyChanging, coerceValue, defaultValueCreator, true);
+                propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
         }
 
         public override string ToString() => (DeclaringType?.Name ?? "") + "." + PropertyName;
@@ -143,8 +136,6 @@ namespace Xamarin.Forms
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public event EventHandler BindingContextChanged;
-
         public object BindingContext
         {
             get => _inheritedContext ?? GetValue(BindingContextProperty);
@@ -167,28 +158,6 @@ namespace Xamarin.Forms
 
         public void SetValue(BindableProperty property, object value) => SetValueCore(property, value, ValueSource.Manual);
 
-        public bool IsSet(BindableProperty property) => _slots.TryGetValue(property, out var slot) && slot.IsManual;
-
-        public void ClearValue(BindableProperty property)
-        {
-            if (!_slots.TryGetValue(property, out var slot))
-                return;
-            object original = GetValue(property);
-            object value = property.DefaultValueCreator != null ? property.DefaultValueCreator(this) : property.DefaultValue;
-            slot.IsManual = false;
-            if (Equals(original, value))
-            {
-                slot.Value = value;
-                return;
-            }
-            property.PropertyChanging?.Invoke(this, original, value);
-            OnPropertyChanging(property.PropertyName);
-            slot.Value = value;
-            slot.HasValue = true;
-            OnPropertyChanged(property.PropertyName);
-            property.PropertyChanged?.Invoke(this, original, value);
-        }
-
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
             if (targetProperty == null)
@@ -208,15 +177,6 @@ namespace Xamarin.Forms
             SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
         }
 
-        public void RemoveBinding(BindableProperty property)
-        {
-            if (_slots.TryGetValue(property, out var slot) && slot.Binding != null)
-            {
-                slot.Binding.Unapply();
-                slot.Binding = null;
-            }
-        }
-
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
         {
             bindable._slots.TryGetValue(BindingContextProperty, out var slot);
@@ -231,13 +191,12 @@ namespace Xamarin.Forms
             if (ReferenceEquals(bindable._inheritedContext, value))
                 return;
             bindable._inheritedContext = value;
-            bindable.ApplyBindings(true);
+            bindable.ApplyBindings();
             bindable.OnBindingContextChanged();
         }
 
         protected virtual void OnBindingContextChanged()
         {
-            BindingContextChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
@@ -245,25 +204,14 @@ namespace Xamarin.Forms
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
-        {
-        }
-
-        protected void ApplyBindings() => ApplyBindings(false);
-
-        internal void ApplyBindings(bool skipBindingContext)
+        /// <summary>Re-applies the bindings against the current context (not the BindingContext binding itself).</summary>
+        void ApplyBindings()
         {
             foreach (var pair in _slots.ToArray())
             {
                 var binding = pair.Value.Binding;
-                if (binding == null)
+                if (binding == null || pair.Key == BindingContextProperty)
                     continue;
-                if (pair.Key == BindingContextProperty)
-                {
-                    if (!skipBindingContext)
-                        binding.Apply(binding.LastContext);
-                    continue;
-                }
                 binding.Apply(BindingContext);
             }
         }
@@ -293,7 +241,6 @@ namespace Xamarin.Forms
                 return;
 
             property.PropertyChanging?.Invoke(this, original, value);
-            OnPropertyChanging(property.PropertyName);
             slot.Value = value;
             slot.HasValue = true;
             if (slot.Binding != null && source != ValueSource.Binding)
@@ -312,7 +259,7 @@ namespace Xamarin.Forms
         static void BindingContextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             bindable._inheritedContext = null;
-            bindable.ApplyBindings(true);
+            bindable.ApplyBindings();
             bindable.OnBindingContextChanged();
         }
     }

@@ -24,18 +24,10 @@ namespace Xamarin.Forms
 
         public BindingMode Mode { get; set; }
         public string StringFormat { get; set; }
-        public object FallbackValue { get; set; }
-        public object TargetNullValue { get; set; }
     }
 
     public sealed class Binding : BindingBase
     {
-        public const string SelfPath = ".";
-
-        public Binding()
-        {
-        }
-
         public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null,
             string stringFormat = null, object source = null)
         {
@@ -78,8 +70,8 @@ namespace Xamarin.Forms
             _parts = path == "." || path.Length == 0 ? new string[0] : path.Split('.').Select(p => p.Trim()).ToArray();
         }
 
-        /// <summary>The context last passed to <see cref="Apply"/> (used for BindingContext bindings).</summary>
-        public object LastContext { get; private set; }
+        /// <summary>The context last passed to <see cref="Apply"/>.</summary>
+        object LastContext { get; set; }
 
         BindingMode Mode => _binding.Mode == BindingMode.Default ? _property.DefaultBindingMode : _binding.Mode;
 
@@ -92,24 +84,22 @@ namespace Xamarin.Forms
             var mode = Mode;
             if (mode == BindingMode.OneWayToSource)
             {
-                Resolve(subscribeLast: false, subscribe: true, out _);
+                Resolve(subscribeLast: false, out _);
                 ApplyToSource();
                 return;
             }
 
-            bool resolved = Resolve(subscribeLast: true, subscribe: mode != BindingMode.OneTime, out object value);
+            bool resolved = Resolve(subscribeLast: true, out object value);
             if (resolved)
             {
                 if (_binding.Converter != null)
                     value = _binding.Converter.Convert(value, _property.ReturnType, _binding.ConverterParameter, CultureInfo.CurrentUICulture);
                 if (value != null && _binding.StringFormat != null)
                     value = string.Format(_binding.StringFormat, value);
-                if (value == null && _binding.TargetNullValue != null)
-                    value = _binding.TargetNullValue;
             }
             else
             {
-                value = _binding.FallbackValue ?? _property.DefaultValue;
+                value = _property.DefaultValue;
             }
 
             if (!TypeConversion.TryConvert(ref value, _property.ReturnType))
@@ -161,7 +151,7 @@ namespace Xamarin.Forms
             LastContext = null;
         }
 
-        bool Resolve(bool subscribeLast, bool subscribe, out object value)
+        bool Resolve(bool subscribeLast, out object value)
         {
             value = Source;
             for (int i = 0; i < _parts.Length; i++)
@@ -169,7 +159,7 @@ namespace Xamarin.Forms
                 if (value == null)
                     return false;
                 bool last = i == _parts.Length - 1;
-                if (subscribe && (!last || subscribeLast) && value is INotifyPropertyChanged npc)
+                if ((!last || subscribeLast) && value is INotifyPropertyChanged npc)
                     Subscribe(npc, _parts[i]);
                 value = GetPart(value, _parts[i], out bool found);
                 if (!found)

@@ -7,36 +7,16 @@ namespace Xamarin.Forms
 {
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue)
+        public TextChangedEventArgs(string newTextValue)
         {
-            OldTextValue = oldTextValue;
             NewTextValue = newTextValue;
         }
 
-        public string OldTextValue { get; private set; }
         public string NewTextValue { get; private set; }
     }
 
     public class DateChangedEventArgs : EventArgs
     {
-        public DateChangedEventArgs(DateTime oldDate, DateTime newDate)
-        {
-            OldDate = oldDate;
-            NewDate = newDate;
-        }
-
-        public DateTime OldDate { get; private set; }
-        public DateTime NewDate { get; private set; }
-    }
-
-    public class ToggledEventArgs : EventArgs
-    {
-        public ToggledEventArgs(bool value)
-        {
-            Value = value;
-        }
-
-        public bool Value { get; private set; }
     }
 
     public class Label : View
@@ -45,7 +25,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Label), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Label), -1d);
         public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Label), FontAttributes.None);
-        public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create(nameof(FontFamily), typeof(string), typeof(Label), null);
         public static readonly BindableProperty LineBreakModeProperty = BindableProperty.Create(nameof(LineBreakMode), typeof(LineBreakMode), typeof(Label), LineBreakMode.WordWrap);
         public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
         public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperty.Create(nameof(VerticalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
@@ -72,24 +51,6 @@ namespace Xamarin.Forms
         {
             get => (FontAttributes)GetValue(FontAttributesProperty);
             set => SetValue(FontAttributesProperty, value);
-        }
-
-        public string FontFamily
-        {
-            get => (string)GetValue(FontFamilyProperty);
-            set => SetValue(FontFamilyProperty, value);
-        }
-
-        [Obsolete("Font is obsolete as of version 1.3.0. Please use the Font attributes which are on the class itself.")]
-        public Font Font
-        {
-            get => Font.OfSize(FontFamily, FontSize).WithAttributes(FontAttributes);
-            set
-            {
-                FontFamily = value.FontFamily;
-                FontSize = value.FontSize;
-                FontAttributes = value.FontAttributes;
-            }
         }
 
         public LineBreakMode LineBreakMode
@@ -120,13 +81,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BorderWidthProperty = BindableProperty.Create(nameof(BorderWidth), typeof(double), typeof(Button), -1d);
         public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Button), Color.Default);
         public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(int), typeof(Button), -1);
-        [Obsolete("BorderRadiusProperty is obsolete as of 2.5.0. Please use CornerRadius instead.")]
-        public static readonly BindableProperty BorderRadiusProperty = CornerRadiusProperty;
-        public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create(nameof(ImageSource), typeof(ImageSource), typeof(Button), null);
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button), null,
             propertyChanged: (b, o, n) => ((Button)b).OnCommandChanged((ICommand)o, (ICommand)n));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button), null,
-            propertyChanged: (b, o, n) => ((Button)b).RefreshCanExecute());
 
         bool _canExecute = true;
 
@@ -179,22 +135,10 @@ namespace Xamarin.Forms
             set => CornerRadius = value;
         }
 
-        public ImageSource ImageSource
-        {
-            get => (ImageSource)GetValue(ImageSourceProperty);
-            set => SetValue(ImageSourceProperty, value);
-        }
-
         public ICommand Command
         {
             get => (ICommand)GetValue(CommandProperty);
             set => SetValue(CommandProperty, value);
-        }
-
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
         }
 
         public event EventHandler Clicked;
@@ -206,7 +150,7 @@ namespace Xamarin.Forms
         {
             if (!IsEnabled)
                 return;
-            Command?.Execute(CommandParameter);
+            Command?.Execute(null);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
 
@@ -223,7 +167,7 @@ namespace Xamarin.Forms
 
         void RefreshCanExecute()
         {
-            _canExecute = Command?.CanExecute(CommandParameter) ?? true;
+            _canExecute = Command?.CanExecute(null) ?? true;
             RefreshIsEnabledProperty();
         }
     }
@@ -267,18 +211,11 @@ namespace Xamarin.Forms
     public class ActivityIndicator : View
     {
         public static readonly BindableProperty IsRunningProperty = BindableProperty.Create(nameof(IsRunning), typeof(bool), typeof(ActivityIndicator), false);
-        public static readonly BindableProperty ColorProperty = BindableProperty.Create(nameof(Color), typeof(Color), typeof(ActivityIndicator), Color.Default);
 
         public bool IsRunning
         {
             get => (bool)GetValue(IsRunningProperty);
             set => SetValue(IsRunningProperty, value);
-        }
-
-        public Color Color
-        {
-            get => (Color)GetValue(ColorProperty);
-            set => SetValue(ColorProperty, value);
         }
     }
 
@@ -287,7 +224,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), null, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((InputView)b).OnTextChanged((string)o, (string)n));
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(InputView), null);
-        public static readonly BindableProperty PlaceholderColorProperty = BindableProperty.Create(nameof(PlaceholderColor), typeof(Color), typeof(InputView), Color.Default);
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(InputView), Color.Default);
         public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard), typeof(Keyboard), typeof(InputView), Keyboard.Default,
             coerceValue: (b, v) => v ?? Keyboard.Default);
@@ -308,12 +244,6 @@ namespace Xamarin.Forms
         {
             get => (string)GetValue(PlaceholderProperty);
             set => SetValue(PlaceholderProperty, value);
-        }
-
-        public Color PlaceholderColor
-        {
-            get => (Color)GetValue(PlaceholderColorProperty);
-            set => SetValue(PlaceholderColorProperty, value);
         }
 
         public Color TextColor
@@ -344,19 +274,16 @@ namespace Xamarin.Forms
 
         protected virtual void OnTextChanged(string oldValue, string newValue)
         {
-            TextChanged?.Invoke(this, new TextChangedEventArgs(oldValue, newValue));
+            TextChanged?.Invoke(this, new TextChangedEventArgs(newValue));
         }
     }
 
     public class Entry : InputView
     {
         public new static readonly BindableProperty TextProperty = InputView.TextProperty;
-        public new static readonly BindableProperty PlaceholderProperty = InputView.PlaceholderProperty;
-        public new static readonly BindableProperty TextColorProperty = InputView.TextColorProperty;
         public static readonly BindableProperty IsPasswordProperty = BindableProperty.Create(nameof(IsPassword), typeof(bool), typeof(Entry), false);
         public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Entry), TextAlignment.Start);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Entry), -1d);
-        public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Entry), FontAttributes.None);
 
         public bool IsPassword
         {
@@ -375,118 +302,45 @@ namespace Xamarin.Forms
             get => (double)GetValue(FontSizeProperty);
             set => SetValue(FontSizeProperty, value);
         }
-
-        public FontAttributes FontAttributes
-        {
-            get => (FontAttributes)GetValue(FontAttributesProperty);
-            set => SetValue(FontAttributesProperty, value);
-        }
-
-        public event EventHandler Completed;
-
-        public void SendCompleted() => Completed?.Invoke(this, EventArgs.Empty);
     }
 
     public class Editor : InputView
     {
         public new static readonly BindableProperty TextProperty = InputView.TextProperty;
-        public new static readonly BindableProperty PlaceholderProperty = InputView.PlaceholderProperty;
-        public new static readonly BindableProperty TextColorProperty = InputView.TextColorProperty;
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Editor), -1d);
-        public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Editor), FontAttributes.None);
 
         public double FontSize
         {
             get => (double)GetValue(FontSizeProperty);
             set => SetValue(FontSizeProperty, value);
         }
-
-        public FontAttributes FontAttributes
-        {
-            get => (FontAttributes)GetValue(FontAttributesProperty);
-            set => SetValue(FontAttributesProperty, value);
-        }
-
-        public event EventHandler Completed;
-
-        public void SendCompleted() => Completed?.Invoke(this, EventArgs.Empty);
     }
 
     public class SearchBar : InputView
     {
         public new static readonly BindableProperty TextProperty = InputView.TextProperty;
-        public new static readonly BindableProperty PlaceholderProperty = InputView.PlaceholderProperty;
-        public new static readonly BindableProperty TextColorProperty = InputView.TextColorProperty;
-        public static readonly BindableProperty SearchCommandProperty = BindableProperty.Create(nameof(SearchCommand), typeof(ICommand), typeof(SearchBar), null);
-        public static readonly BindableProperty SearchCommandParameterProperty = BindableProperty.Create(nameof(SearchCommandParameter), typeof(object), typeof(SearchBar), null);
-        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(SearchBar), -1d);
-
-        public ICommand SearchCommand
-        {
-            get => (ICommand)GetValue(SearchCommandProperty);
-            set => SetValue(SearchCommandProperty, value);
-        }
-
-        public object SearchCommandParameter
-        {
-            get => GetValue(SearchCommandParameterProperty);
-            set => SetValue(SearchCommandParameterProperty, value);
-        }
-
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
-        }
 
         public event EventHandler SearchButtonPressed;
 
-        /// <summary>Stand-in for the keyboard search key: runs SearchCommand, then raises SearchButtonPressed.</summary>
-        public void OnSearchButtonPressed()
-        {
-            var command = SearchCommand;
-            if (command != null && !command.CanExecute(SearchCommandParameter))
-                return;
-            command?.Execute(SearchCommandParameter);
-            SearchButtonPressed?.Invoke(this, EventArgs.Empty);
-        }
+        /// <summary>Stand-in for the keyboard search key: raises SearchButtonPressed.</summary>
+        public void OnSearchButtonPressed() => SearchButtonPressed?.Invoke(this, EventArgs.Empty);
     }
 
     public class DatePicker : View
     {
-        public static readonly BindableProperty FormatProperty = BindableProperty.Create(nameof(Format), typeof(string), typeof(DatePicker), "d");
+        // XF's default MinimumDate and MaximumDate (nothing changes them here): Date is kept between the two.
+        static readonly DateTime s_minimumDate = new DateTime(1900, 1, 1);
+        static readonly DateTime s_maximumDate = new DateTime(2100, 12, 31);
+
         public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), default(DateTime), BindingMode.TwoWay,
-            coerceValue: CoerceDate, propertyChanged: (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)),
+            coerceValue: CoerceDate, propertyChanged: (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs()),
             defaultValueCreator: b => DateTime.Today);
-        public static readonly BindableProperty MinimumDateProperty = BindableProperty.Create(nameof(MinimumDate), typeof(DateTime), typeof(DatePicker), new DateTime(1900, 1, 1),
-            propertyChanged: (b, o, n) => ((DatePicker)b).Date = ((DatePicker)b).Date);
-        public static readonly BindableProperty MaximumDateProperty = BindableProperty.Create(nameof(MaximumDate), typeof(DateTime), typeof(DatePicker), new DateTime(2100, 12, 31),
-            propertyChanged: (b, o, n) => ((DatePicker)b).Date = ((DatePicker)b).Date);
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(DatePicker), Color.Default);
-        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(DatePicker), -1d);
 
         public DateTime Date
         {
             get => (DateTime)GetValue(DateProperty);
             set => SetValue(DateProperty, value);
-        }
-
-        public DateTime MinimumDate
-        {
-            get => (DateTime)GetValue(MinimumDateProperty);
-            set => SetValue(MinimumDateProperty, value);
-        }
-
-        public DateTime MaximumDate
-        {
-            get => (DateTime)GetValue(MaximumDateProperty);
-            set => SetValue(MaximumDateProperty, value);
-        }
-
-        public string Format
-        {
-            get => (string)GetValue(FormatProperty);
-            set => SetValue(FormatProperty, value);
         }
 
         public Color TextColor
@@ -495,51 +349,32 @@ namespace Xamarin.Forms
             set => SetValue(TextColorProperty, value);
         }
 
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
-        }
-
         public event EventHandler<DateChangedEventArgs> DateSelected;
 
         static object CoerceDate(BindableObject bindable, object value)
         {
-            var picker = (DatePicker)bindable;
             var date = ((DateTime)value).Date;
-            if (date > picker.MaximumDate)
-                date = picker.MaximumDate;
-            if (date < picker.MinimumDate)
-                date = picker.MinimumDate;
+            if (date > s_maximumDate)
+                date = s_maximumDate;
+            if (date < s_minimumDate)
+                date = s_minimumDate;
             return date;
         }
     }
 
     public class Switch : View
     {
-        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
-        public static readonly BindableProperty OnColorProperty = BindableProperty.Create(nameof(OnColor), typeof(Color), typeof(Switch), Color.Default);
+        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay);
 
         public bool IsToggled
         {
             get => (bool)GetValue(IsToggledProperty);
             set => SetValue(IsToggledProperty, value);
         }
-
-        public Color OnColor
-        {
-            get => (Color)GetValue(OnColorProperty);
-            set => SetValue(OnColorProperty, value);
-        }
-
-        public event EventHandler<ToggledEventArgs> Toggled;
     }
 
     public abstract class WebViewSource : BindableObject
     {
-        public static implicit operator WebViewSource(Uri url) => new UrlWebViewSource { Url = url?.AbsoluteUri };
-        public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
     }
 
     public class UrlWebViewSource : WebViewSource
@@ -556,18 +391,11 @@ namespace Xamarin.Forms
     public class HtmlWebViewSource : WebViewSource
     {
         public static readonly BindableProperty HtmlProperty = BindableProperty.Create(nameof(Html), typeof(string), typeof(HtmlWebViewSource), null);
-        public static readonly BindableProperty BaseUrlProperty = BindableProperty.Create(nameof(BaseUrl), typeof(string), typeof(HtmlWebViewSource), null);
 
         public string Html
         {
             get => (string)GetValue(HtmlProperty);
             set => SetValue(HtmlProperty, value);
-        }
-
-        public string BaseUrl
-        {
-            get => (string)GetValue(BaseUrlProperty);
-            set => SetValue(BaseUrlProperty, value);
         }
     }
 
@@ -593,19 +421,12 @@ namespace Xamarin.Forms
     public sealed class TapGestureRecognizer : GestureRecognizer
     {
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer), null);
         public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperty.Create(nameof(NumberOfTapsRequired), typeof(int), typeof(TapGestureRecognizer), 1);
 
         public ICommand Command
         {
             get => (ICommand)GetValue(CommandProperty);
             set => SetValue(CommandProperty, value);
-        }
-
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
         }
 
         public int NumberOfTapsRequired
@@ -620,19 +441,9 @@ namespace Xamarin.Forms
         public void SendTapped(View sender)
         {
             var command = Command;
-            if (command != null && command.CanExecute(CommandParameter))
-                command.Execute(CommandParameter);
-            Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
+            if (command != null && command.CanExecute(null))
+                command.Execute(null);
+            Tapped?.Invoke(sender, EventArgs.Empty);
         }
-    }
-
-    public class TappedEventArgs : EventArgs
-    {
-        public TappedEventArgs(object parameter)
-        {
-            Parameter = parameter;
-        }
-
-        public object Parameter { get; }
     }
 }

@@ -12,26 +12,8 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element)
-        {
-            Element = element ?? throw new ArgumentNullException(nameof(element));
-        }
-
-        public Element Element { get; }
-    }
-
     public class FocusEventArgs : EventArgs
     {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused)
-        {
-            VisualElement = visualElement ?? throw new ArgumentNullException(nameof(visualElement));
-            IsFocused = isFocused;
-        }
-
-        public bool IsFocused { get; }
-        public VisualElement VisualElement { get; }
     }
 
     public abstract class Element : BindableObject
@@ -46,8 +28,6 @@ namespace Xamarin.Forms
             set => SetValue(AutomationIdProperty, value);
         }
 
-        public string StyleId { get; set; }
-
         public Element Parent
         {
             get => _parent;
@@ -55,7 +35,6 @@ namespace Xamarin.Forms
             {
                 if (_parent == value)
                     return;
-                OnPropertyChanging();
                 _parent = value;
                 if (!(this is Page))
                     SetInheritedBindingContext(this, value?.BindingContext);
@@ -64,23 +43,17 @@ namespace Xamarin.Forms
             }
         }
 
-        public event EventHandler<ElementEventArgs> ChildAdded;
-
-        public event EventHandler<ElementEventArgs> ChildRemoved;
-
         /// <summary>The children that inherit this element's binding context.</summary>
         internal virtual IEnumerable<Element> LogicalChildrenInternal => Enumerable.Empty<Element>();
 
         protected virtual void OnChildAdded(Element child)
         {
             child.Parent = this;
-            ChildAdded?.Invoke(this, new ElementEventArgs(child));
         }
 
         protected virtual void OnChildRemoved(Element child)
         {
             child.Parent = null;
-            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
         }
 
         protected virtual void OnParentSet()
@@ -143,7 +116,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty AnchorXProperty = BindableProperty.Create(nameof(AnchorX), typeof(double), typeof(VisualElement), .5d);
         public static readonly BindableProperty AnchorYProperty = BindableProperty.Create(nameof(AnchorY), typeof(double), typeof(VisualElement), .5d);
@@ -200,12 +172,6 @@ namespace Xamarin.Forms
             set => SetValue(MinimumHeightRequestProperty, value);
         }
 
-        public double Opacity
-        {
-            get => (double)GetValue(OpacityProperty);
-            set => SetValue(OpacityProperty, value);
-        }
-
         public double Scale
         {
             get => (double)GetValue(ScaleProperty);
@@ -248,18 +214,12 @@ namespace Xamarin.Forms
             }
         }
 
-        public double X => Bounds.X;
-        public double Y => Bounds.Y;
         public double Width => Bounds.Width;
         public double Height => Bounds.Height;
-
-        public event EventHandler<FocusEventArgs> Focused;
 
         public event EventHandler<FocusEventArgs> Unfocused;
 
         public event EventHandler MeasureInvalidated;
-
-        public event EventHandler SizeChanged;
 
         /// <summary>The part of IsEnabled not set by the user (Button: command CanExecute).</summary>
         protected virtual bool IsEnabledCore => _isEnabledExplicit;
@@ -268,11 +228,7 @@ namespace Xamarin.Forms
 
         public bool Focus()
         {
-            if (!IsFocused)
-            {
-                IsFocused = true;
-                Focused?.Invoke(this, new FocusEventArgs(this, true));
-            }
+            IsFocused = true;
             return true;
         }
 
@@ -281,7 +237,7 @@ namespace Xamarin.Forms
             if (!IsFocused)
                 return;
             IsFocused = false;
-            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+            Unfocused?.Invoke(this, new FocusEventArgs());
         }
 
         public SizeRequest Measure(double widthConstraint, double heightConstraint, MeasureFlags flags = MeasureFlags.None)
@@ -312,10 +268,7 @@ namespace Xamarin.Forms
             var oldSize = Bounds.Size;
             Bounds = bounds;
             if (oldSize != bounds.Size)
-            {
                 OnSizeAllocated(bounds.Width, bounds.Height);
-                SizeChanged?.Invoke(this, EventArgs.Empty);
-            }
         }
 
         /// <summary>Stand-in: completes at once after setting <see cref="Scale"/> (XF has this as an extension method).</summary>
@@ -332,8 +285,6 @@ namespace Xamarin.Forms
         }
 
         protected virtual void InvalidateMeasure() => MeasureInvalidated?.Invoke(this, EventArgs.Empty);
-
-        internal void InvalidateMeasureInternal() => InvalidateMeasure();
 
         static object CoerceIsEnabled(BindableObject bindable, object value)
         {
@@ -395,18 +346,15 @@ namespace Xamarin.Forms
     {
         public Style(Type targetType)
         {
-            TargetType = targetType ?? throw new ArgumentNullException(nameof(targetType));
+            if (targetType == null)
+                throw new ArgumentNullException(nameof(targetType));
         }
 
-        public Type TargetType { get; }
-        public Style BasedOn { get; set; }
-        public bool ApplyToDerivedTypes { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
 
-        /// <summary>Applies BasedOn setters, then this style's own; values set in code are kept.</summary>
+        /// <summary>Applies the setters; values set in code are kept.</summary>
         internal void ApplyTo(BindableObject target)
         {
-            BasedOn?.ApplyTo(target);
             foreach (var setter in Setters)
             {
                 if (setter.Property != null)
@@ -436,7 +384,6 @@ namespace Xamarin.Forms
         bool ICollection<KeyValuePair<string, object>>.IsReadOnly => false;
 
         public void Add(string key, object value) => _inner.Add(key, value);
-        public void Add(Style style) => _inner[style.TargetType.FullName] = style;
         public bool ContainsKey(string key) => _inner.ContainsKey(key);
         public bool Remove(string key) => _inner.Remove(key);
         public bool TryGetValue(string key, out object value) => _inner.TryGetValue(key, out value);
@@ -474,7 +421,6 @@ namespace Xamarin.Forms
             {
                 if (_mainPage == value)
                     return;
-                OnPropertyChanging();
                 var old = _mainPage;
                 if (old != null)
                 {
@@ -496,7 +442,6 @@ namespace Xamarin.Forms
             get => _resources ?? (_resources = new ResourceDictionary());
             set
             {
-                OnPropertyChanging();
                 _resources = value;
                 OnPropertyChanged();
             }

@@ -12,7 +12,6 @@ namespace Xamarin.Forms
     public abstract class Layout : View
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
 
         internal readonly ObservableCollection<Element> InternalChildren = new ObservableCollection<Element>();
 
@@ -27,30 +26,13 @@ namespace Xamarin.Forms
             set => SetValue(PaddingProperty, value);
         }
 
-        public bool IsClippedToBounds
-        {
-            get => (bool)GetValue(IsClippedToBoundsProperty);
-            set => SetValue(IsClippedToBoundsProperty, value);
-        }
-
-        public event EventHandler LayoutChanged;
-
         internal override IEnumerable<Element> LogicalChildrenInternal => base.LogicalChildrenInternal.Concat(InternalChildren);
-
-        public void ForceLayout() => UpdateChildrenLayout();
 
         public void LowerChild(View view)
         {
             int index = InternalChildren.IndexOf(view);
             if (index > 0)
                 InternalChildren.Move(index, 0);
-        }
-
-        public void RaiseChild(View view)
-        {
-            int index = InternalChildren.IndexOf(view);
-            if (index >= 0 && index < InternalChildren.Count - 1)
-                InternalChildren.Move(index, InternalChildren.Count - 1);
         }
 
         protected abstract void LayoutChildren(double x, double y, double width, double height);
@@ -63,7 +45,6 @@ namespace Xamarin.Forms
         {
             var padding = Padding;
             LayoutChildren(padding.Left, padding.Top, Math.Max(0, Width - padding.HorizontalThickness), Math.Max(0, Height - padding.VerticalThickness));
-            LayoutChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected override void OnSizeAllocated(double width, double height)
@@ -176,35 +157,28 @@ namespace Xamarin.Forms
 
     public interface IDefinition
     {
-        event EventHandler SizeChanged;
     }
 
     public sealed class RowDefinition : BindableObject, IDefinition
     {
-        public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(GridLength), typeof(RowDefinition), GridLength.Star,
-            propertyChanged: (b, o, n) => ((RowDefinition)b).SizeChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(GridLength), typeof(RowDefinition), GridLength.Star);
 
         public GridLength Height
         {
             get => (GridLength)GetValue(HeightProperty);
             set => SetValue(HeightProperty, value);
         }
-
-        public event EventHandler SizeChanged;
     }
 
     public sealed class ColumnDefinition : BindableObject, IDefinition
     {
-        public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(GridLength), typeof(ColumnDefinition), GridLength.Star,
-            propertyChanged: (b, o, n) => ((ColumnDefinition)b).SizeChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(GridLength), typeof(ColumnDefinition), GridLength.Star);
 
         public GridLength Width
         {
             get => (GridLength)GetValue(WidthProperty);
             set => SetValue(WidthProperty, value);
         }
-
-        public event EventHandler SizeChanged;
     }
 
     public class DefinitionCollection<T> : IList<T> where T : IDefinition
@@ -260,8 +234,6 @@ namespace Xamarin.Forms
         {
             void Add(View view, int left, int top);
             void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(View view);
-            void AddVertical(View view);
         }
 
         sealed class GridElementCollection : ElementCollection<View>, IGridList<View>
@@ -297,10 +269,6 @@ namespace Xamarin.Forms
                 SetColumnSpan(view, right - left);
                 Add(view);
             }
-
-            public void AddHorizontal(View view) => Add(view, this.Count() == 0 ? 0 : this.Max(v => GetColumn(v) + GetColumnSpan(v)), 0);
-
-            public void AddVertical(View view) => Add(view, 0, this.Count() == 0 ? 0 : this.Max(v => GetRow(v) + GetRowSpan(v)));
         }
 
         public new IGridList<View> Children => (IGridList<View>)base.Children;
@@ -329,10 +297,6 @@ namespace Xamarin.Forms
             set => SetValue(RowSpacingProperty, value);
         }
 
-        public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
-        public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty);
-        public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
-        public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty);
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
         public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
         public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
@@ -349,7 +313,6 @@ namespace Xamarin.Forms
         public interface IAbsoluteList<T> : IList<T> where T : View
         {
             void Add(View view, Rectangle bounds, AbsoluteLayoutFlags flags = AbsoluteLayoutFlags.None);
-            void Add(View view, Point position);
         }
 
         sealed class AbsoluteElementCollection : ElementCollection<View>, IAbsoluteList<View>
@@ -364,18 +327,10 @@ namespace Xamarin.Forms
                 SetLayoutFlags(view, flags);
                 Add(view);
             }
-
-            public void Add(View view, Point position)
-            {
-                SetLayoutBounds(view, new Rectangle(position.X, position.Y, -1, -1));
-                Add(view);
-            }
         }
 
         public new IAbsoluteList<View> Children => (IAbsoluteList<View>)base.Children;
 
-        public static AbsoluteLayoutFlags GetLayoutFlags(BindableObject bindable) => (AbsoluteLayoutFlags)bindable.GetValue(LayoutFlagsProperty);
-        public static Rectangle GetLayoutBounds(BindableObject bindable) => (Rectangle)bindable.GetValue(LayoutBoundsProperty);
         public static void SetLayoutFlags(BindableObject bindable, AbsoluteLayoutFlags flags) => bindable.SetValue(LayoutFlagsProperty, flags);
         public static void SetLayoutBounds(BindableObject bindable, Rectangle bounds) => bindable.SetValue(LayoutBoundsProperty, bounds);
 
@@ -384,8 +339,6 @@ namespace Xamarin.Forms
 
     public class ScrollView : Layout
     {
-        public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(ScrollOrientation), typeof(ScrollView), ScrollOrientation.Vertical);
-
         View _content;
 
         public View Content
@@ -395,7 +348,6 @@ namespace Xamarin.Forms
             {
                 if (_content == value)
                     return;
-                OnPropertyChanging();
                 if (_content != null)
                     InternalChildren.Remove(_content);
                 _content = value;
@@ -403,12 +355,6 @@ namespace Xamarin.Forms
                     InternalChildren.Add(value);
                 OnPropertyChanged();
             }
-        }
-
-        public ScrollOrientation Orientation
-        {
-            get => (ScrollOrientation)GetValue(OrientationProperty);
-            set => SetValue(OrientationProperty, value);
         }
 
         protected override void LayoutChildren(double x, double y, double width, double height)

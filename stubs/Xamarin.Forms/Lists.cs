@@ -5,17 +5,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
-using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
     public class ElementTemplate
     {
         readonly Func<object> _loadTemplate;
-
-        internal ElementTemplate()
-        {
-        }
 
         internal ElementTemplate(Type type)
         {
@@ -39,10 +34,6 @@ namespace Xamarin.Forms
 
     public class DataTemplate : ElementTemplate
     {
-        public DataTemplate()
-        {
-        }
-
         public DataTemplate(Type type) : base(type)
         {
         }
@@ -54,53 +45,19 @@ namespace Xamarin.Forms
 
     public class ItemTappedEventArgs : EventArgs
     {
-        public ItemTappedEventArgs(object group, object item) : this(group, item, -1)
-        {
-        }
-
-        public ItemTappedEventArgs(object group, object item, int itemIndex)
+        public ItemTappedEventArgs(object group, object item)
         {
             Group = group;
             Item = item;
-            ItemIndex = itemIndex;
         }
 
         public object Group { get; private set; }
         public object Item { get; private set; }
-        public int ItemIndex { get; private set; }
-    }
-
-    public class SelectedItemChangedEventArgs : EventArgs
-    {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex)
-        {
-            SelectedItem = selectedItem;
-            SelectedItemIndex = selectedItemIndex;
-        }
-
-        public object SelectedItem { get; private set; }
-        public int SelectedItemIndex { get; private set; }
-    }
-
-    public class PositionChangedEventArgs : EventArgs
-    {
-        public PositionChangedEventArgs(int previousPosition, int currentPosition)
-        {
-            PreviousPosition = previousPosition;
-            CurrentPosition = currentPosition;
-        }
-
-        public int PreviousPosition { get; }
-        public int CurrentPosition { get; }
     }
 
     public abstract class Cell : Element
     {
-        public const int DefaultCellHeight = 40;
-
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
-
-        public double Height { get; set; } = -1;
 
         public bool IsEnabled
         {
@@ -109,14 +66,6 @@ namespace Xamarin.Forms
         }
 
         public event EventHandler Tapped;
-
-        public event EventHandler Appearing;
-
-        public event EventHandler Disappearing;
-
-        public void SendAppearing() => Appearing?.Invoke(this, EventArgs.Empty);
-
-        public void SendDisappearing() => Disappearing?.Invoke(this, EventArgs.Empty);
 
         protected internal virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
     }
@@ -132,7 +81,6 @@ namespace Xamarin.Forms
             {
                 if (_view == value)
                     return;
-                OnPropertyChanging();
                 var old = _view;
                 _view = value;
                 ReplaceLogicalChild(old, value);
@@ -259,20 +207,17 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView), false, BindingMode.TwoWay);
-        public static readonly BindableProperty RefreshCommandProperty = BindableProperty.Create(nameof(RefreshCommand), typeof(ICommand), typeof(ListView), null);
         public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(ListView), null,
             propertyChanged: (b, o, n) => ((ListView)b).ReplaceLogicalChild(o, n));
         public static readonly BindableProperty FooterProperty = BindableProperty.Create(nameof(Footer), typeof(object), typeof(ListView), null,
             propertyChanged: (b, o, n) => ((ListView)b).ReplaceLogicalChild(o, n));
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
-            propertyChanged: (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n, ((ListView)b).IndexOfItem(n))));
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource);
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
         public static readonly BindableProperty GroupHeaderTemplateProperty = BindableProperty.Create(nameof(GroupHeaderTemplate), typeof(DataTemplate), typeof(ListView), null,
             propertyChanged: (b, o, n) => ((ListView)b).RebuildItems());
         public static readonly BindableProperty IsGroupingEnabledProperty = BindableProperty.Create(nameof(IsGroupingEnabled), typeof(bool), typeof(ListView), false,
             propertyChanged: (b, o, n) => ((ListView)b).RebuildItems());
-        public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create(nameof(SeparatorColor), typeof(Color), typeof(ListView), Color.Default);
 
         readonly HashSet<Cell> _headerCells = new HashSet<Cell>();
         readonly Dictionary<Cell, object> _groupOfCell = new Dictionary<Cell, object>();
@@ -301,7 +246,6 @@ namespace Xamarin.Forms
             get => _groupDisplayBinding;
             set
             {
-                OnPropertyChanging();
                 _groupDisplayBinding = value;
                 OnPropertyChanged();
                 RebuildItems();
@@ -346,21 +290,7 @@ namespace Xamarin.Forms
             set => SetValue(IsRefreshingProperty, value);
         }
 
-        public ICommand RefreshCommand
-        {
-            get => (ICommand)GetValue(RefreshCommandProperty);
-            set => SetValue(RefreshCommandProperty, value);
-        }
-
-        public Color SeparatorColor
-        {
-            get => (Color)GetValue(SeparatorColorProperty);
-            set => SetValue(SeparatorColorProperty, value);
-        }
-
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
-
-        public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
         public event EventHandler Refreshing;
 
@@ -374,12 +304,8 @@ namespace Xamarin.Forms
 
         public void BeginRefresh()
         {
-            var command = RefreshCommand;
-            if (command != null && !command.CanExecute(null))
-                return;
             SetValueCore(IsRefreshingProperty, true, ValueSource.Internal);
             Refreshing?.Invoke(this, EventArgs.Empty);
-            command?.Execute(null);
         }
 
         public void EndRefresh() => SetValueCore(IsRefreshingProperty, false, ValueSource.Internal);
@@ -394,7 +320,7 @@ namespace Xamarin.Forms
             SetValueCore(SelectedItemProperty, item, ValueSource.Internal);
             cell?.OnTapped();
             object group = cell != null && _groupOfCell.TryGetValue(cell, out var g) ? g : null;
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(group, item, IndexOfItem(item)));
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs(group, item));
         }
 
         protected override Cell CreateDefault(object item) => new TextCell { Text = item?.ToString() };
@@ -448,12 +374,6 @@ namespace Xamarin.Forms
             cell.Parent = this;
             return cell;
         }
-
-        int IndexOfItem(object item)
-        {
-            int index = Items.Where(c => !_headerCells.Contains(c)).ToList().FindIndex(c => Equals(c.BindingContext, item));
-            return index;
-        }
     }
 
     public abstract class ItemsView : View
@@ -486,10 +406,6 @@ namespace Xamarin.Forms
         /// <summary>Stand-in: one view per item of ItemsSource, made from ItemTemplate (BindingContext = the item).</summary>
         public IReadOnlyList<View> ItemViews => _itemViews;
 
-        internal virtual void OnItemsRebuilt()
-        {
-        }
-
         void RebuildItems(bool templateChanged)
         {
             var oldViews = _itemViews;
@@ -512,58 +428,17 @@ namespace Xamarin.Forms
             foreach (var view in oldViews.Except(views))
                 view.Parent = null;
             OnPropertyChanged(nameof(ItemViews));
-            OnItemsRebuilt();
         }
     }
 
     public class CarouselView : ItemsView
     {
-        public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselView), 0, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((CarouselView)b).OnPositionChanged((int)o, (int)n));
-        public static readonly BindableProperty CurrentItemProperty = BindableProperty.Create(nameof(CurrentItem), typeof(object), typeof(CarouselView), null, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((CarouselView)b).OnCurrentItemChanged(n));
-        public static readonly BindableProperty IsSwipeEnabledProperty = BindableProperty.Create(nameof(IsSwipeEnabled), typeof(bool), typeof(CarouselView), true);
+        public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselView), 0, BindingMode.TwoWay);
 
         public int Position
         {
             get => (int)GetValue(PositionProperty);
             set => SetValue(PositionProperty, value);
-        }
-
-        public object CurrentItem
-        {
-            get => GetValue(CurrentItemProperty);
-            set => SetValue(CurrentItemProperty, value);
-        }
-
-        public bool IsSwipeEnabled
-        {
-            get => (bool)GetValue(IsSwipeEnabledProperty);
-            set => SetValue(IsSwipeEnabledProperty, value);
-        }
-
-        public event EventHandler<PositionChangedEventArgs> PositionChanged;
-
-        internal override void OnItemsRebuilt() => SyncCurrentItem();
-
-        void OnPositionChanged(int oldPosition, int newPosition)
-        {
-            SyncCurrentItem();
-            PositionChanged?.Invoke(this, new PositionChangedEventArgs(oldPosition, newPosition));
-        }
-
-        void OnCurrentItemChanged(object item)
-        {
-            int index = ItemViews.ToList().FindIndex(v => Equals(v.BindingContext, item));
-            if (index >= 0)
-                SetValueCore(PositionProperty, index, ValueSource.Internal);
-        }
-
-        void SyncCurrentItem()
-        {
-            var views = ItemViews;
-            if (Position >= 0 && Position < views.Count)
-                SetValueCore(CurrentItemProperty, views[Position].BindingContext, ValueSource.Internal);
         }
     }
 }

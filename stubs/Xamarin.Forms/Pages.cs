@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Input;
 using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
@@ -24,11 +23,6 @@ namespace Xamarin.Forms
     {
     }
 
-    public interface IElementConfiguration<out TElement> where TElement : Element
-    {
-        IPlatformElementConfiguration<T, TElement> On<T>() where T : IConfigPlatform;
-    }
-
     internal sealed class PlatformElementConfiguration<TPlatform, TElement> : IPlatformElementConfiguration<TPlatform, TElement>
         where TPlatform : IConfigPlatform where TElement : Element
     {
@@ -40,37 +34,18 @@ namespace Xamarin.Forms
         public TElement Element { get; }
     }
 
-    public interface IPageContainer<out T> where T : Page
-    {
-        T CurrentPage { get; }
-    }
-
     public interface INavigation
     {
         IReadOnlyList<Page> ModalStack { get; }
         IReadOnlyList<Page> NavigationStack { get; }
-        void InsertPageBefore(Page page, Page before);
         Task<Page> PopAsync();
         Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
         Task<Page> PopModalAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
         Task PushAsync(Page page);
         Task PushAsync(Page page, bool animated);
         Task PushModalAsync(Page page);
-        Task PushModalAsync(Page page, bool animated);
         void RemovePage(Page page);
-    }
-
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page)
-        {
-            Page = page ?? throw new ArgumentNullException(nameof(page));
-        }
-
-        public Page Page { get; }
     }
 
     /// <summary>Navigation of any element: the nearest NavigationPage up the tree, else the global (modal-only) navigation.</summary>
@@ -100,11 +75,8 @@ namespace Xamarin.Forms
             }
         }
 
-        public void InsertPageBefore(Page page, Page before) => Require(nameof(InsertPageBefore)).InsertPageBefore(page, before);
         public Task<Page> PopAsync() => PopAsync(true);
         public Task<Page> PopAsync(bool animated) => Require(nameof(PopAsync)).PopAsync(animated);
-        public Task PopToRootAsync() => PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated) => Require(nameof(PopToRootAsync)).PopToRootAsync(animated);
         public Task PushAsync(Page page) => PushAsync(page, true);
         public Task PushAsync(Page page, bool animated) => Require(nameof(PushAsync)).PushAsync(page, animated);
         public void RemovePage(Page page) => Require(nameof(RemovePage)).RemovePage(page);
@@ -144,11 +116,9 @@ namespace Xamarin.Forms
         }
     }
 
-    public class Page : VisualElement, IElementConfiguration<Page>
+    public class Page : VisualElement
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
-        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
         public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
 
         readonly ObservableCollection<ToolbarItem> _toolbarItems = new ObservableCollection<ToolbarItem>();
@@ -169,25 +139,6 @@ namespace Xamarin.Forms
         {
             get => (string)GetValue(TitleProperty);
             set => SetValue(TitleProperty, value);
-        }
-
-        public ImageSource IconImageSource
-        {
-            get => (ImageSource)GetValue(IconImageSourceProperty);
-            set => SetValue(IconImageSourceProperty, value);
-        }
-
-        [Obsolete("Icon is obsolete as of 4.0.0. Please use IconImageSource instead.")]
-        public FileImageSource Icon
-        {
-            get => IconImageSource as FileImageSource;
-            set => IconImageSource = value;
-        }
-
-        public Thickness Padding
-        {
-            get => (Thickness)GetValue(PaddingProperty);
-            set => SetValue(PaddingProperty, value);
         }
 
         public bool IsBusy
@@ -290,11 +241,9 @@ namespace Xamarin.Forms
         }
     }
 
-    public class NavigationPage : Page, IPageContainer<Page>
+    public class NavigationPage : Page
     {
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(Page), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(Page), null);
         /// <summary>Stand-in addition (not in XF): the icon MivoTro's SessionView asks for.</summary>
         public static readonly BindableProperty MenuIconProperty = BindableProperty.CreateAttached("MenuIcon", typeof(ImageSource), typeof(Page), null);
         public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
@@ -329,24 +278,10 @@ namespace Xamarin.Forms
 
         internal IReadOnlyList<Page> Stack => _stack.ToList();
 
-        public event EventHandler<NavigationEventArgs> Pushed;
-
-        public event EventHandler<NavigationEventArgs> Popped;
-
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
-
         internal override IEnumerable<Page> VisibleChildPages => CurrentPage == null ? Enumerable.Empty<Page>() : new[] { CurrentPage };
 
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
-        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
-        public static ImageSource GetMenuIcon(BindableObject page) => (ImageSource)page.GetValue(MenuIconProperty);
         public static void SetMenuIcon(BindableObject page, ImageSource value) => page.SetValue(MenuIconProperty, value);
-
-        public Task PushAsync(Page page) => PushAsync(page, true);
 
         public Task PushAsync(Page page, bool animated)
         {
@@ -355,7 +290,6 @@ namespace Xamarin.Forms
             if (_stack.Contains(page))
                 return Task.CompletedTask;
             PushPage(page);
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -372,11 +306,8 @@ namespace Xamarin.Forms
             OnPropertyChanged(nameof(CurrentPage));
             if (HasAppeared)
                 CurrentPage.SendAppearing();
-            Popped?.Invoke(this, new NavigationEventArgs(page));
             return Task.FromResult(page);
         }
-
-        public Task PopToRootAsync() => PopToRootAsync(true);
 
         public Task PopToRootAsync(bool animated)
         {
@@ -389,7 +320,6 @@ namespace Xamarin.Forms
             OnPropertyChanged(nameof(CurrentPage));
             if (HasAppeared)
                 RootPage.SendAppearing();
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(RootPage));
             return Task.CompletedTask;
         }
 
@@ -407,20 +337,6 @@ namespace Xamarin.Forms
             if (!_stack.Contains(page))
                 throw new ArgumentException("Page to remove must be contained on this Navigation Page");
             RemoveFromStack(page);
-        }
-
-        internal void InsertPageBefore(Page page, Page before)
-        {
-            if (page == null)
-                throw new ArgumentNullException(nameof(page));
-            if (before == null)
-                throw new ArgumentNullException(nameof(before));
-            if (!_stack.Contains(before))
-                throw new ArgumentException("before must be a child of the NavigationPage", nameof(before));
-            if (_stack.Contains(page))
-                throw new ArgumentException("Cannot insert page which is already in the navigation stack");
-            _stack.Insert(_stack.IndexOf(before), page);
-            OnChildAdded(page);
         }
 
         protected override bool OnBackButtonPressed()
@@ -455,9 +371,7 @@ namespace Xamarin.Forms
 
     public class MasterDetailPage : Page
     {
-        public static readonly BindableProperty IsGestureEnabledProperty = BindableProperty.Create(nameof(IsGestureEnabled), typeof(bool), typeof(MasterDetailPage), true);
-        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(MasterDetailPage), false,
-            propertyChanged: (b, o, n) => ((MasterDetailPage)b).IsPresentedChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(MasterDetailPage), false);
         public static readonly BindableProperty MasterBehaviorProperty = BindableProperty.Create(nameof(MasterBehavior), typeof(MasterBehavior), typeof(MasterDetailPage), MasterBehavior.Default);
 
         Page _master;
@@ -475,12 +389,6 @@ namespace Xamarin.Forms
             set => SetChildPage(ref _detail, value, "Detail");
         }
 
-        public bool IsGestureEnabled
-        {
-            get => (bool)GetValue(IsGestureEnabledProperty);
-            set => SetValue(IsGestureEnabledProperty, value);
-        }
-
         public bool IsPresented
         {
             get => (bool)GetValue(IsPresentedProperty);
@@ -492,8 +400,6 @@ namespace Xamarin.Forms
             get => (MasterBehavior)GetValue(MasterBehaviorProperty);
             set => SetValue(MasterBehaviorProperty, value);
         }
-
-        public event EventHandler IsPresentedChanged;
 
         internal override IEnumerable<Page> VisibleChildPages => new[] { _master, _detail }.Where(p => p != null);
 
@@ -519,7 +425,6 @@ namespace Xamarin.Forms
                 throw new InvalidOperationException($"{name} must not already have a parent.");
             if (field == value)
                 return;
-            OnPropertyChanging(name);
             var old = field;
             if (old != null)
             {
@@ -542,47 +447,12 @@ namespace Xamarin.Forms
     public class MenuItem : BaseMenuItem
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MenuItem), null);
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MenuItem), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MenuItem), null);
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(MenuItem), null);
-        public static readonly BindableProperty IsDestructiveProperty = BindableProperty.Create(nameof(IsDestructive), typeof(bool), typeof(MenuItem), false);
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(MenuItem), true);
 
         public string Text
         {
             get => (string)GetValue(TextProperty);
             set => SetValue(TextProperty, value);
-        }
-
-        public ICommand Command
-        {
-            get => (ICommand)GetValue(CommandProperty);
-            set => SetValue(CommandProperty, value);
-        }
-
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
-        }
-
-        public ImageSource IconImageSource
-        {
-            get => (ImageSource)GetValue(IconImageSourceProperty);
-            set => SetValue(IconImageSourceProperty, value);
-        }
-
-        [Obsolete("Icon is obsolete as of 4.0.0. Please use IconImageSource instead.")]
-        public FileImageSource Icon
-        {
-            get => IconImageSource as FileImageSource;
-            set => IconImageSource = value;
-        }
-
-        public bool IsDestructive
-        {
-            get => (bool)GetValue(IsDestructiveProperty);
-            set => SetValue(IsDestructiveProperty, value);
         }
 
         public bool IsEnabled
@@ -593,21 +463,14 @@ namespace Xamarin.Forms
 
         public event EventHandler Clicked;
 
-        /// <summary>Stand-in for a user tap: runs Command (when enabled), then raises Clicked.</summary>
-        public void Activate()
-        {
-            if (Command != null && IsEnabled)
-                Command.Execute(CommandParameter);
-            OnClicked();
-        }
+        /// <summary>Stand-in for a user tap: raises Clicked.</summary>
+        public void Activate() => OnClicked();
 
         protected virtual void OnClicked() => Clicked?.Invoke(this, EventArgs.Empty);
     }
 
     public class ToolbarItem : MenuItem
     {
-        public ToolbarItemOrder Order { get; set; }
-        public int Priority { get; set; }
     }
 }
 
@@ -626,8 +489,6 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
     {
         public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.Create("UseSafeArea", typeof(bool), typeof(Page), false);
 
-        public static bool GetUseSafeArea(BindableObject element) => (bool)element.GetValue(UseSafeAreaProperty);
-
         public static void SetUseSafeArea(BindableObject element, bool value) => element.SetValue(UseSafeAreaProperty, value);
 
         public static IPlatformElementConfiguration<iOS, FormsElement> SetUseSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config, bool value)
@@ -635,7 +496,5 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
             SetUseSafeArea(config.Element, value);
             return config;
         }
-
-        public static bool UsingSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config) => GetUseSafeArea(config.Element);
     }
 }

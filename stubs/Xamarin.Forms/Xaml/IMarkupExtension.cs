@@ -8,9 +8,4 @@ namespace Xamarin.Forms.Xaml
     {
         object ProvideValue(IServiceProvider serviceProvider);
     }
-
-    public interface IMarkupExtension<out T> : IMarkupExtension
-    {
-        new T ProvideValue(IServiceProvider serviceProvider);
-    }
 }

@@ -10,9 +10,6 @@ namespace Xamarin.Forms.Xaml
         public XamlParseException(string message, IXmlLineInfo xmlInfo, Exception innerException = null)
             : base(xmlInfo != null && xmlInfo.HasLineInfo() ? $"Position {xmlInfo.LineNumber}:{xmlInfo.LinePosition}. {message}" : message, innerException)
         {
-            XmlInfo = xmlInfo;
         }
-
-        public IXmlLineInfo XmlInfo { get; }
     }
 }
