@@ -252,7 +252,7 @@ namespace MivoTro.Tests
         static async Task<IInboxCancelledLeaveService> SignInAsync(IContainer container, Server server)
         {
             var sessions = container.Resolve<ISessionService>();
-            await sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(server.QrText("john.smith")));
+            await server.RegisterAsync(sessions, "john.smith");
             var cancellations = container.Resolve<IInboxCancelledLeaveService>();
             await cancellations.InboxSyncOp.GetResultAsync(forceSync: true);
             return cancellations;

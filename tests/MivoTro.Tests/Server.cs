@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Microsoft.AspNetCore.Builder;
@@ -65,6 +66,10 @@ namespace MivoTro.Tests
             container.Resolve<IApiService>().RegisterProvider<VipApiProvider>();
             return container;
         }
+
+        /// <summary>Registers a session for the user through the app's session service, with the QR text this server gives.</summary>
+        public Task<ISession> RegisterAsync(ISessionService sessions, string userName)
+            => sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(QrText(userName)));
 
         /// <summary>A phone on this server's data folder (or another one: a second phone), its dialogs answered only by <see cref="PhoneHost.Answer"/>.</summary>
         public PhoneHost StartPhone(string folder = null)

@@ -248,9 +248,9 @@ namespace MivoTro.Tests
                 using var container = server.BuildContainer();
                 var sessions = container.Resolve<ISessionService>();
                 var pins = container.Resolve<ILocalPinService>();
-                var jane = await sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(server.QrText("jane.doe")));
+                var jane = await server.RegisterAsync(sessions, "jane.doe");
                 await pins.SetActiveSessionLocalPin("123456");
-                var john = await sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(server.QrText("john.smith")));
+                var john = await server.RegisterAsync(sessions, "john.smith");
                 await pins.SetActiveSessionLocalPin("123456");
 
                 var stored = StoredSessions().ToDictionary(s => s.Id, s => s.LocalPin);
@@ -271,7 +271,7 @@ namespace MivoTro.Tests
                 using var container = server.BuildContainer();
                 var sessions = container.Resolve<ISessionService>();
                 var pins = container.Resolve<ILocalPinService>();
-                var jane = await sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(server.QrText("jane.doe")));
+                var jane = await server.RegisterAsync(sessions, "jane.doe");
                 await pins.SetActiveSessionLocalPin("123456");
                 await pins.SetActiveSessionFingerprintEnrollment(true);
                 Assert.True(pins.IsFingerprintEnrolled(jane.Id));
@@ -292,12 +292,12 @@ namespace MivoTro.Tests
             {
                 using var container = server.BuildContainer();
                 var sessions = container.Resolve<ISessionService>();
-                var first = await sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(server.QrText("jane.doe")));
+                var first = await server.RegisterAsync(sessions, "jane.doe");
                 sessions.MarkSessionAgreedOnTnc(first.Id);
                 await container.Resolve<ILocalPinService>().SetActiveSessionLocalPin("123456");
                 var data = StoredSessions().Single().Data;
 
-                var again = await sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(server.QrText("jane.doe")));
+                var again = await server.RegisterAsync(sessions, "jane.doe");
 
                 Assert.Equal($"Vip:{server.App.Urls.First()}/:1:501:1001", again.Id);
                 var stored = StoredSessions().Single();
@@ -318,8 +318,8 @@ namespace MivoTro.Tests
                 var store = container.Resolve<IDataStore>();
                 var ids = new[]
                 {
-                    (await sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(server.QrText("jane.doe")))).Id,
-                    (await sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(server.QrText("john.smith")))).Id
+                    (await server.RegisterAsync(sessions, "jane.doe")).Id,
+                    (await server.RegisterAsync(sessions, "john.smith")).Id
                 };
                 foreach (var id in ids)
                 {

@@ -37,7 +37,7 @@ namespace MivoTro.Tests
             {
                 using var container = server.BuildContainer();
                 var sessions = container.Resolve<ISessionService>();
-                await sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(server.QrText("jane.doe")));
+                await server.RegisterAsync(sessions, "jane.doe");
 
                 await sessions.ReAuthenticateActiveSession(CancellationToken.None, "jane-pass");
                 await Assert.ThrowsAsync<AuthenticationException>(() => sessions.ReAuthenticateActiveSession(CancellationToken.None, "wrong"));
@@ -52,7 +52,7 @@ namespace MivoTro.Tests
             {
                 using var container = server.BuildContainer();
                 var sessions = container.Resolve<ISessionService>();
-                await sessions.RegisterSessionAsync(CancellationToken.None, sessions.RetrieveRegistrationInfo(server.QrText("jane.doe")));
+                await server.RegisterAsync(sessions, "jane.doe");
                 lock (server.State.Sync)
                     server.State.Sessions.Clear();
 
