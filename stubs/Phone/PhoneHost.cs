@@ -300,7 +300,7 @@ namespace MivoTro.Phone
                 return;
             }
             input.Focus();
-            input.Text = text;
+            input.Text = text.Length > input.MaxLength ? text.Substring(0, input.MaxLength) : text;
             input.Unfocus();
             (input as SearchBar)?.OnSearchButtonPressed();
         }

@@ -43,6 +43,7 @@ namespace MivoTro.Tests
             Assert.Contains("All (3)", phone.Execute($"toggle {Find(phone, "check box")}"));
             phone.Answer("APPROVE");
             Assert.Contains("0 rows", Tap(phone, "Approve"));
+            Assert.Contains("0 rows", phone.Execute("type 1 Annual"));
             lock (server.State.Sync)
                 Assert.All(server.State.Leaves, l => Assert.Equal(VipState.Approved, l.Process.Status));
         }
@@ -97,6 +98,8 @@ namespace MivoTro.Tests
                 phone.Execute($"longpress {Find(phone, "Annual Leave")}");
                 phone.Answer("REJECT");
                 Assert.Contains("1 rows", Tap(phone, "Reject"));
+                Assert.Contains("0 rows", phone.Execute("type 1 Annual"));
+                phone.Execute("type 1 ");
                 Assert.Contains("Comment: Sick", Tap(phone, "Sick Leave", 1));
                 phone.Execute($"type {Find(phone, "(text box")} Cancelled as asked");
                 Assert.Contains("0 rows", Tap(phone, "(Approve)"));

@@ -221,10 +221,11 @@ namespace MivoTro.Tests
             Assert.Contains("Your session is protected by PIN. | On", SetPin(phone, "123456"));
             var first = StoredSessions().Single().LocalPin;
             phone.Execute("tap 2");
-            phone.Execute("type 1 654321");
+            phone.Execute("type 1 6543217");
             phone.Answer("");
             phone.Execute("tap 2");
-            Assert.NotEqual(first, StoredSessions().Single().LocalPin);
+            var stored = StoredSessions().Single();
+            Assert.Equal(new CryptographyService().ComputeSHA256(stored.Id + "654321" + 6).BytesToString(), stored.LocalPin);
 
             phone.Execute("tap 2");
             phone.Answer("y", "");

@@ -334,11 +334,11 @@ namespace MivoTro.ViewModels
             UnsubsribeInboxEvent();
 
             var inboxEntries = _inboxLeaveService.GetInboxEntries().ToList();
+            _fullList = inboxEntries.Select(x => new LeaveViewModel(this, x, _inboxLeaveService)).ToList();
             if (inboxEntries.Count <= 0)
             {
                 return;
             }
-            _fullList = inboxEntries.Select(x => new LeaveViewModel(this, x, _inboxLeaveService)).ToList();
             InboxGroupItems = PerformInboxGrouping(_fullList);
             SubscribeInboxEvent();
         }
@@ -431,6 +431,7 @@ namespace MivoTro.ViewModels
                 {
                     var vm = this.FirstOrDefault(x => x.Leave.Id == e.Previous.Id);
                     Remove(vm);
+                    _parent._fullList.Remove(vm);
                 }
             }
 

@@ -188,6 +188,7 @@ namespace MivoTro.ViewModels
                 {
                     var toRemove = this.FirstOrDefault(x => x.Leave.Id == e.Previous.Id);
                     Remove(toRemove);
+                    _parent._fullList.Remove(toRemove);
                 }
             }
         }
@@ -752,12 +753,11 @@ namespace MivoTro.ViewModels
             UnsubsribeInboxEvent();
 
             var dataSet = _inboxCancelledLeaveService.GetInboxEntries().ToList();
+            _fullList = dataSet.Select(x => new CancelledLeaveViewModel(this, x, _inboxCancelledLeaveService)).ToList();
             if (dataSet.Count <= 0)
             {
                 return;
             }
-
-            _fullList = dataSet.Select(x => new CancelledLeaveViewModel(this, x, _inboxCancelledLeaveService)).ToList();
 
             InboxGroupItems = PerformInboxGrouping(_fullList);
 
