@@ -27,6 +27,9 @@ namespace MivoTro.Tests
             return db.Table<SessionInfo>().ToArray();
         }
 
+        /// <summary>The stored form of a session's PIN: SHA-256 of session id, PIN and PIN length, as LocalPinService stores it.</summary>
+        static string PinHash(object sessionId, string pin) => new CryptographyService().ComputeSHA256($"{sessionId}{pin}{pin.Length}").BytesToString();
+
         static void UpdateStoredSession(System.Action<SessionInfo> change)
         {
             using var db = new SqLite().GetConnection();
@@ -225,7 +228,8 @@ namespace MivoTro.Tests
             phone.Answer("");
             phone.Execute("tap 2");
             var stored = StoredSessions().Single();
-            Assert.Equal(new CryptographyService().ComputeSHA256(stored.Id + "654321" + 6).BytesToString(), stored.LocalPin);
+            Assert.NotEqual(first, stored.LocalPin);
+            Assert.Equal(PinHash(stored.Id, "654321"), stored.LocalPin);
 
             phone.Execute("tap 2");
             phone.Answer("y", "");
@@ -255,7 +259,7 @@ namespace MivoTro.Tests
                 await pins.SetActiveSessionLocalPin("123456");
 
                 var stored = StoredSessions().ToDictionary(s => s.Id, s => s.LocalPin);
-                Assert.Equal(new CryptographyService().ComputeSHA256(jane.Id + "123456" + 6).BytesToString(), stored[jane.Id]);
+                Assert.Equal(PinHash(jane.Id, "123456"), stored[jane.Id]);
                 Assert.NotEqual(stored[jane.Id], stored[john.Id]);
                 await pins.ValidatePin(jane.Id, "123456");
                 var wrong = await Assert.ThrowsAsync<ServiceException>(() => pins.ValidatePin(jane.Id, "123457"));
