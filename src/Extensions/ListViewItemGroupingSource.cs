@@ -398,6 +398,7 @@ namespace MivoTro.Core
             var defaultItemGroup = _defaultGroup;
             if (defaultItemGroup != null)
             {
+                defaultItemGroup.Clear();
                 _itemGroupLut.Add(defaultItemGroup.DisplayName, defaultItemGroup);
             }
 

@@ -369,6 +369,9 @@ namespace MivoTro.Views
 
                 uxLeaveTypeComboBox.RefreshingEvent -= UxLeaveTypeComboBox_RefreshingEvent;
                 uxLeaveReasonComboBox.RefreshingEvent -= UxLeaveReasonComboBox_RefreshingEvent;
+
+                _viewModel.AttachmentContainer.AttachmentAdded -= ViewModel_AttachmentAdded;
+                _viewModel.AttachmentContainer.AttachmentRemoved -= ViewModel_AttachmentRemoved;
             }
 
             base.Dispose(disposing);

@@ -27,9 +27,9 @@ namespace MivoTro.Controls
         void FilterDigits()
         {
             var text = Text;
-            if (IsDigitInput && text != null && !text.All(char.IsDigit))
+            if (IsDigitInput && text != null && !text.All(char.IsAsciiDigit))
             {
-                Text = new string(text.Where(char.IsDigit).ToArray());
+                Text = new string(text.Where(char.IsAsciiDigit).ToArray());
             }
         }
     }

@@ -46,10 +46,10 @@ namespace MivoTro.Controls
                 return;
             }
 
-            IsRefreshing = true;
             var command = RefreshCommand;
             if (command != null && command.CanExecute(null))
             {
+                IsRefreshing = true;
                 command.Execute(null);
             }
         }

@@ -31,7 +31,8 @@ namespace MivoTro.Controls.Stackem
             {
                 if (decimalValue < stackem.MinValue)
                 {
-                    stackem.uxEntry.Text = stackem.ConvertValueToDisplay(stackem.MinValue);
+                    if (!stackem._valuePropertyReentrantPreventer.IsGuarding)
+                        stackem.uxEntry.Text = stackem.ConvertValueToDisplay(stackem.MinValue);
                     return stackem.MinValue;
                 }
                 else if (decimalValue > stackem.MaxValue)
@@ -145,6 +146,8 @@ namespace MivoTro.Controls.Stackem
                         _defaultValue = MaxValue;
                     else
                         _defaultValue = Math.Round(value, DecimalPlaces);
+                    if (!_allowNullValue)
+                        Value = _defaultValue;
                 }
             }
         }

@@ -214,12 +214,13 @@ namespace MivoTro.Views
     {
       // We need to create it outside (reduce memory used by this anonymous delegate below)
       var localViewModel = this.ViewModel as QRCodeScannerViewModel;
+      var localScannerView = UxScannerView;
 
       Device.BeginInvokeOnMainThread(() =>
       {
         // We need to handle this. Otherwise it is possible, that the scanner app scans the same barcode multiple
         // times (before this page is getting closed).
-        UxScannerView.IsAnalyzing = false;
+        localScannerView.IsAnalyzing = false;
 
         localViewModel.ScanResult(result.Text);
       });

@@ -193,6 +193,9 @@ namespace MivoTro.Views
 
                 uxSearchBar.SearchButtonPressed -= UxSearchBar_SearchButtonPressed;
                 uxSearchBar.TextChanged -= UxSearchBar_TextChanged;
+
+                uxAcceptAction.Tapped -= UxAcceptAction_Tapped;
+                uxRejectAction.Tapped -= UxRejectAction_Tapped;
             }
             base.Dispose(disposing);
         }

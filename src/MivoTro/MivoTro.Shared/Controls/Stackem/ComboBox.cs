@@ -289,6 +289,7 @@ namespace MivoTro.Controls.Stackem
         private async void ActivateComboBox()
         {
             ItemChooserPage itemChooserPage;
+            uxSearchableListView.IsSearchBarVisible = IsSearchBarVisible;
 
             if (CustomItemListViewType != null)
             {
@@ -350,7 +351,7 @@ namespace MivoTro.Controls.Stackem
 
             if (!string.IsNullOrEmpty(DisplayValueName))
             {
-                return item.GetPropertyValue(DisplayValueName).ToString();
+                return item.GetPropertyValue(DisplayValueName)?.ToString();
             }
 
             return item.ToString();
@@ -363,7 +364,7 @@ namespace MivoTro.Controls.Stackem
 
             if (!string.IsNullOrEmpty(DisplaySubValueName))
             {
-                return item.GetPropertyValue(DisplaySubValueName).ToString();
+                return item.GetPropertyValue(DisplaySubValueName)?.ToString();
             }
 
             return item.ToString();
@@ -378,6 +379,7 @@ namespace MivoTro.Controls.Stackem
             public ItemChooserPage(ComboBox comboBox)
             {
                 _comboBox = comboBox;
+                IsAllowCreateItem = comboBox.IsAllowCreateItem;
 
                 if (IsAllowCreateItem)
                 {

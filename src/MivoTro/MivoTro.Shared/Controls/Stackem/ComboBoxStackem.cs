@@ -57,7 +57,7 @@ namespace MivoTro.Controls.Stackem
             private set { SetValue(SelectedItemProperty, value); }
         }
 
-        public static readonly BindableProperty ListingSourceProperty = BindableProperty.Create<ComboBoxStackem, IEnumerable>(p => p.ListingSource, null, BindingMode.OneWayToSource, propertyChanged: ListingSourcePropertyBindingPropertyChanged);
+        public static readonly BindableProperty ListingSourceProperty = BindableProperty.Create<ComboBoxStackem, IEnumerable>(p => p.ListingSource, null, BindingMode.OneWay, propertyChanged: ListingSourcePropertyBindingPropertyChanged);
 
         public IEnumerable ListingSource
         {
@@ -172,6 +172,7 @@ namespace MivoTro.Controls.Stackem
         private async void ActivateComboBox()
         {
             ItemChooserPage itemChooserPage;
+            uxSearchableListView.IsSearchBarVisible = IsSearchBarVisible;
 
             if (CustomItemListViewType != null)
             {
@@ -234,7 +235,7 @@ namespace MivoTro.Controls.Stackem
 
             if(!string.IsNullOrEmpty(DisplayValueFieldName))
             {
-                return item.GetPropertyValue(DisplayValueFieldName).ToString();
+                return item.GetPropertyValue(DisplayValueFieldName)?.ToString();
             }
 
             return item.ToString();
@@ -249,6 +250,7 @@ namespace MivoTro.Controls.Stackem
             public ItemChooserPage(ComboBoxStackem comboBoxStackem)
             {
                 _comboBoxStackem = comboBoxStackem;
+                IsAllowCreateItem = comboBoxStackem.IsAllowCreateItem;
 
                 if (IsAllowCreateItem)
                 {

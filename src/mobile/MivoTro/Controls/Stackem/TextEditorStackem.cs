@@ -83,6 +83,7 @@ namespace MivoTro.Controls.Stackem
 
         private void UxEditor_TextChanged(object sender, TextChangedEventArgs e)
         {
+            Text = e.NewTextValue;
             InvalidateLayout();
         }
     }

@@ -113,7 +113,7 @@ namespace MivoTro.Controls.Stackem
                     while (expandableInfos.Count > 1)
                     {
                         var layoutInfo = expandableInfos.Dequeue();
-                        double expandWidth = layoutInfo.ViewInfo.RequestWidth * totalExpandableWidth / requestWidth;
+                        double expandWidth = layoutInfo.ViewInfo.RequestWidth * totalExpandableWidth / totalExpandableRequest;
                         layoutInfo.BoundingWidth = expandWidth;
                         remainExpandableWidth -= expandWidth;
                     }

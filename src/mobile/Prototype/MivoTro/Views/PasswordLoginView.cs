@@ -17,7 +17,7 @@ namespace MivoTro.Views
 		private TextEntryStackem uxPassword;
 		private ActivityIndicator uxActivity;
 		private Button uxLogin;
-		private static readonly Uri APIURL = new Uri(string.Format("http://{0}:{1}", SERVER_HOST, SERVER_PORT));
+		private static readonly Uri APIURL = new Uri(string.Format("https://{0}:{1}", SERVER_HOST, SERVER_PORT));
 		private const string SERVER_HOST = "10.14.248.39";
 		private const ushort SERVER_PORT = 8500;
 
@@ -41,7 +41,7 @@ namespace MivoTro.Views
 			};
 
 			grid.Children.Add(uxUserId = new TextEntryStackem { Caption = "User ID", EntryAutomationId = "uxUserId" }, 0, 1);
-			grid.Children.Add(uxPassword = new TextEntryStackem { Caption = "Password", EntryAutomationId = "uxPassword" }, 0, 2);
+			grid.Children.Add(uxPassword = new TextEntryStackem { Caption = "Password", EntryAutomationId = "uxPassword", IsPassword = true }, 0, 2);
 			grid.Children.Add(uxActivity = new ActivityIndicator { HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Fill }, 0, 3);
 			grid.Children.Add(uxLogin = new Button { Text = "Login", AutomationId = "uxLogin" }, 0, 4);
 			uxLogin.Clicked += UxLogin_Clicked;
@@ -101,7 +101,7 @@ namespace MivoTro.Views
 
 		private async Task<DtoUserInfo> GetUserInfo(HttpClient client, string userName)
 		{
-			string uri = "api/userInfo/GetUserInfoByUserName/";
+			string uri = $"api/userInfo/GetUserInfoByUserName/{Uri.EscapeDataString(userName)}";
 			using (var response = await client.GetAsync(uri))
 			{
 				response.EnsureSuccessStatusCode();
