@@ -33,7 +33,7 @@ namespace VipServer
                 lock (state.Sync)
                     payslip = state.Payslips.FirstOrDefault(p => p.Id == id && p.Employee == me && (string.IsNullOrEmpty(type) || p.PayslipType.Contains(type)))
                         ?? throw new ApiError(404, "Payslip not found.");
-                return Results.File(Pdf.Build(PayslipLines(state, payslip)), "application/pdf", payslip.PayRun.Trim() + payslip.Period.ToString("yyyyMMdd") + ".pdf");
+                return Results.File(Pdf.Build(PayslipLines(state, payslip)), "application/pdf", payslip.PayRun?.Trim() + payslip.Period.ToString("yyyyMMdd") + ".pdf");
             });
         }
 

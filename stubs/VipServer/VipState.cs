@@ -235,7 +235,7 @@ namespace VipServer
                 || DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
                 || DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
                 return date.Date;
-            // The app writes "dd MMMM yyyy" with the phone's month names.
+            // "dd MMMM yyyy" with the month names of another culture.
             foreach (var culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
                 if (DateTime.TryParseExact(text, "dd MMMM yyyy", culture, DateTimeStyles.None, out date))
                     return date.Date;

@@ -6,8 +6,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using MivoTro.Controls.ApolloStyle;
+using MivoTro.Interfaces;
 using MivoTro.Phone;
 using MivoTro.ViewModels;
 using SkiaSharp;
@@ -43,6 +46,24 @@ namespace MivoTro.Tests
             Do(phone, "type", "(search", "");
             Seed(server, "REF-WEB", monday.AddDays(21), monday.AddDays(21), VipState.Pending);
             Assert.Contains("Ref# REF-WEB", phone.Execute("refresh"));
+        }
+
+        [Fact]
+        public async Task APhoneWithAnotherCalendarAsksTheServerForTheLeaveOfTheRightYears()
+        {
+            await using var server = await Server.StartAsync();
+            Seed(server, "REF-OLD", QuietMonday(server), QuietMonday(server), VipState.Approved);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");     // Buddhist calendar: 2026 is 2569
+            try
+            {
+                using var phone = server.StartPhone();
+                Assert.Contains("Ref# REF-OLD", server.Register(phone, "jane.doe"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -100,6 +121,30 @@ namespace MivoTro.Tests
             Assert.Equal("photo.jpg", attachment.FileName);
             Assert.InRange(uploaded.Width * uploaded.Height, 2000000, 2073600);
             Assert.Empty(Directory.GetFiles(Path.Combine(server.DataFolder, "Documents")));
+        }
+
+        /// <summary>Attachments go to api/content/postContent (host before 17.2.3) or postContentCustom.</summary>
+        [Theory]
+        [InlineData("17.2.2.0")]
+        [InlineData("17.2.3.0")]
+        public async Task AnAttachmentIsUploadedWholeFromAStreamThatGivesItInPieces(string version)
+        {
+            await using var server = await Server.StartAsync("--version", version);
+            var monday = QuietMonday(server);
+            Seed(server, "REF-1", monday, monday, VipState.Pending);
+            var leave = LeavesOf(server, "jane.doe").Single();
+            var content = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
+
+            await Server.OnUiThread(async () =>
+            {
+                using var container = server.BuildContainer();
+                var session = await server.RegisterAsync(container.Resolve<ISessionService>(), "jane.doe");
+                await container.Resolve<IApiService>().CreateLeaveApi(session).UploadAttachmentAsync(CancellationToken.None,
+                    new Models.LeaveApplication { LeaveTransactionID = leave.LeaveTransactionID, LeaveProcessID = leave.Process.ProcessID, ReferenceNumber = "REF-1" },
+                    new Trickle(content), "note.pdf", "application/pdf");
+            });
+
+            Assert.Equal(content, LeavesOf(server, "jane.doe").Single().Attachments.Single().Content);
         }
 
         [Fact]
@@ -411,6 +456,14 @@ namespace MivoTro.Tests
                 }, true);
                 server.State.Leaves.Single(l => l.ReferenceNumber == reference).Process.Status = status;
             }
+        }
+
+        /// <summary>A stream that gives at most 1000 bytes a read, as network and file streams may.</summary>
+        private class Trickle : MemoryStream
+        {
+            public Trickle(byte[] content) : base(content) { }
+
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 1000));
         }
 
         #endregion

@@ -47,6 +47,21 @@ namespace MivoTro.Tests
         }
 
         [Fact]
+        public async Task APayslipWithNoPayRunIsDownloadedAndOpened()
+        {
+            await using var server = await Server.StartAsync();
+            lock (server.State.Sync)
+                server.State.Payslips.ForEach(p => p.PayRun = null);
+            using var phone = OpenPayslips(server);
+            var latest = Rows(phone)[0];
+
+            Tap(phone, latest.Description, 1);
+            Assert.Equal(PayslipLocalDocStatus.Downloaded, Row(phone, latest.Description).LocalDocStatus);
+            Tap(phone, latest.Description, 1);
+            Assert.Contains($"[viewer] {latest.Period:yyyyMMdd}.pdf (application/pdf) is open", Terminal.Out.ToString());
+        }
+
+        [Fact]
         public async Task AFailedDownloadIsMarkedAndCanBeTriedAgain()
         {
             await using var server = await Server.StartAsync();

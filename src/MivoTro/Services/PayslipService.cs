@@ -336,7 +336,8 @@ namespace MivoTro.Services
 				}
 
 				// save new
-				await _service.SavePayslipsAsync(payslips);
+				if(payslips != null)
+					await _service.SavePayslipsAsync(payslips);
 				return _service.GetPayslipEntries(dateRange);
 			}
 

@@ -455,7 +455,7 @@ public class LeaveService : ILeaveService {
             try {
                 var submission = await _service._leaveApi
                     .SubmitLeaveApplicationAsync(CancellationToken.None, unsubmittedLeave, false);
-                unsubmittedLeave.SubmittedDate = DateTime.Now;
+                submission.LeaveApplication.SubmittedDate = DateTime.Now;
                 leaveChangeMonitor.SaveLeave(submission.LeaveApplication, null);
                 _service._dataStore.SaveLeaveApplicationException(submission.Exceptions);
             } catch {

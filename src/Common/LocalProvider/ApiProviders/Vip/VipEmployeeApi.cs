@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -83,7 +84,7 @@ namespace MivoTro.ApiProviders.Vip
 
             public async Task<List<UserCalendar>> GetUserCalendarEntriesAsync(CancellationToken cancellationToken, DateTime fromDate, DateTime toDate)
             {
-                var vipUserCalendarItems = await _session.HttpGetAsync("api/public/GetEmployeeCalendarDays/" + fromDate.ToString("yyyy-MM-dd") + "/" + toDate.ToString("yyyy-MM-dd"), cancellationToken).GetResultAsync<List<DtoVipUserCalendar>>();
+                var vipUserCalendarItems = await _session.HttpGetAsync("api/public/GetEmployeeCalendarDays/" + fromDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "/" + toDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), cancellationToken).GetResultAsync<List<DtoVipUserCalendar>>();
                 var userCalendars = new List<UserCalendar>();
 
                 foreach (var userCalendar in vipUserCalendarItems)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -202,8 +203,8 @@ namespace MivoTro.ApiProviders.Vip
             public async Task<List<LeaveApplication>> GetLeaveEntriesAsync(CancellationToken cancellationToken, DateTime? fromDate, DateTime? toDate)
             {
                 StringBuilder requestBuilder = new StringBuilder("api/public/getLeaveHistoryAll");
-                requestBuilder.AppendFormat("/{0}", fromDate?.ToString("yyyy-MM-dd") ?? "null");
-                requestBuilder.AppendFormat("/{0}", toDate?.ToString("yyyy-MM-dd") ?? "null");
+                requestBuilder.AppendFormat("/{0}", fromDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "null");
+                requestBuilder.AppendFormat("/{0}", toDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "null");
                 var serverLeaves = await _session.HttpGetAsync(requestBuilder.ToString(), cancellationToken).GetResultAsync<List<DtoVipLeaveHistoryAll>>();
                 
 
@@ -302,7 +303,7 @@ namespace MivoTro.ApiProviders.Vip
                 if (leaveApplication.State != 6)
                 {
                     // Retrieve the cancel transaction
-                    string requestCancelTransaction = $"api/public/getLeaveHistoryAll/" + leaveApplication.StartDate.ToString("yyyy-MM-dd") + "/" + leaveApplication.EndDate.ToString("yyyy-MM-dd");
+                    string requestCancelTransaction = $"api/public/getLeaveHistoryAll/" + leaveApplication.StartDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "/" + leaveApplication.EndDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     var serverLeaves = await _session.HttpGetAsync(requestCancelTransaction.ToString(), cancellationToken).GetResultAsync<List<DtoVipLeaveHistoryAll>>();
                     var serverLeave = serverLeaves.FirstOrDefault(leave => leave.LeaveTransactionID == leaveApplication.LeaveTransactionID && leave.ProcessID == leaveApplication.LeaveProcessID);
                     UpdateLeaveValuesFromServer(leaveApplication, serverLeave);
@@ -358,9 +359,9 @@ namespace MivoTro.ApiProviders.Vip
                 model.Headers.Add("Content-Disposition", "form-data; name=\"model\"");
                 model.Headers.ContentType = null;
 
-                byte[] attachment = new byte[attachmentStream.Length];
-                attachmentStream.Read(attachment, 0, attachment.Length);
-                var attachmentContent = new ByteArrayContent(attachment);
+                var attachment = new MemoryStream();
+                attachmentStream.CopyTo(attachment);
+                var attachmentContent = new ByteArrayContent(attachment.ToArray());
                 attachmentContent.Headers.Add("Content-Disposition", "form-data; name=\"" + Path.GetFileNameWithoutExtension(filename) + "\"; filename=\"" + filename + "\"");
                 attachmentContent.Headers.ContentType = new MediaTypeHeaderValue(contentType);
 
@@ -378,14 +379,14 @@ namespace MivoTro.ApiProviders.Vip
                     relatedTable = "LeaveTransaction",
                     relatedKey = leaveApplication.LeaveTransactionID,
                     contentCategoryTypeCode = "LEAVE",
-                    subject = "Ref No " + leaveApplication.ReferenceNumber + " - From:" + leaveApplication.StartDate.ToString("yyyy/MM/dd")+" To:"+leaveApplication.EndDate.ToString("yyyy/MM/dd"),
+                    subject = "Ref No " + leaveApplication.ReferenceNumber + " - From:" + leaveApplication.StartDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture)+" To:"+leaveApplication.EndDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture),
                 }));
                 model.Headers.Add("Content-Disposition", "form-data; name=\"model\"");
                 model.Headers.ContentType = null;
 
-                byte[] attachment = new byte[attachmentStream.Length];
-                attachmentStream.Read(attachment, 0, attachment.Length);
-                var attachmentContent = new ByteArrayContent(attachment);
+                var attachment = new MemoryStream();
+                attachmentStream.CopyTo(attachment);
+                var attachmentContent = new ByteArrayContent(attachment.ToArray());
                 attachmentContent.Headers.Add("Content-Disposition", "form-data; name=\"" + Path.GetFileNameWithoutExtension(filename) + "\"; filename=\"" + filename + "\"");
                 attachmentContent.Headers.ContentType = new MediaTypeHeaderValue(contentType);
 
@@ -730,7 +731,7 @@ namespace MivoTro.ApiProviders.Vip
                 public override void WriteJson(JsonWriter writer, object value,
                     JsonSerializer serializer)
                 {
-                    writer.WriteValue(((DateTime)value).ToString("dd MMMM yyyy"));
+                    writer.WriteValue(((DateTime)value).ToString("dd MMMM yyyy", CultureInfo.InvariantCulture));
                 }
             }
             #endregion

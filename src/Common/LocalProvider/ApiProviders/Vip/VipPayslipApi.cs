@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -45,9 +46,9 @@ namespace MivoTro.ApiProviders.Vip
 
             public async Task<List<Models.Payslip>> GetPayslipEntriesAsync(CancellationToken cancellationToken, DateTime fromDate, DateTime toDate)
             {
-                var getNormalPayslipsTask = _session.HttpGetAsync("api/payslips/?from=" + fromDate.ToString("yyyy-MM-dd") + "&to=" + toDate.ToString("yyyy-MM-dd") + "&type=Payslips", cancellationToken).GetResultAsync<List<DtoVipPayslip>>();
+                var getNormalPayslipsTask = _session.HttpGetAsync("api/payslips/?from=" + fromDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "&to=" + toDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "&type=Payslips", cancellationToken).GetResultAsync<List<DtoVipPayslip>>();
                 
-                var getConsolidatedPayslipsTask = _session.HttpGetAsync("api/payslips/?from=" + fromDate.ToString("yyyy-MM-dd") + "&to=" + toDate.ToString("yyyy-MM-dd") + "&type=Consolidated%20Payslips", cancellationToken).GetResultAsync<List<DtoVipPayslip>>();
+                var getConsolidatedPayslipsTask = _session.HttpGetAsync("api/payslips/?from=" + fromDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "&to=" + toDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "&type=Consolidated%20Payslips", cancellationToken).GetResultAsync<List<DtoVipPayslip>>();
                 
                 await Task.WhenAll(getNormalPayslipsTask, getConsolidatedPayslipsTask);
                 var vipPayslipList = new List<DtoVipPayslip>();
@@ -124,7 +125,7 @@ namespace MivoTro.ApiProviders.Vip
                     _session = session;
                     _serverPayslipId = payslip.PayslipID;
                     _payslipType = payslip.PayslipType;
-                    Name = payslip.PayRun.Trim() + payslip.Period.ToString("yyyyMMdd") + ".pdf";
+                    Name = payslip.PayRun?.Trim() + payslip.Period.ToString("yyyyMMdd") + ".pdf";
                     ContentType = "application/pdf";
                     Extension = ".pdf";
                 }

@@ -30,7 +30,7 @@ namespace MivoTro.Utility
             var startIndex = xml.IndexOf('>') + 1;
             var temp = xml.Substring(startIndex, xml.Length - startIndex);
             temp = Regex.Replace(temp, "<string>", "", RegexOptions.IgnoreCase);
-            temp = Regex.Replace(temp, "</string>", "\r\n", RegexOptions.IgnoreCase);
+            temp = Regex.Replace(temp, "</string>", "", RegexOptions.IgnoreCase);
             return temp;
         }
 
