@@ -229,7 +229,7 @@ namespace MivoTro.Services
 				if (leave == null)
 					return 0;
 				var ret = (long)leave.WorkflowBOID;
-				ret = (ret << 16 | ret >> 16) ^ leave.ProcessID;
+				ret = (ret << 16 | ret >> 16);
 				return (int)(ret);
 			}
 		}

@@ -523,7 +523,8 @@ namespace MivoTro.Services
 				}
 				else
 				{
-					response = _database.Insert(deviceRegistration);
+					_database.Insert(deviceRegistration);
+					response = deviceRegistration.Id.Value;
 				}
 				_database.Commit();
             }
@@ -1000,7 +1001,8 @@ namespace MivoTro.Services
 				}
 				else
 				{
-					result = _database.Insert(userAccessRight);
+					_database.Insert(userAccessRight);
+					result = userAccessRight.Id;
 				}
 				_database.Commit();
 			}
@@ -1138,7 +1140,8 @@ namespace MivoTro.Services
 				}
 				else
 				{
-					result = _database.Insert(workHours);
+					_database.Insert(workHours);
+					result = workHours.Id;
 				}
 				_database.Commit();
 			}
@@ -1166,7 +1169,7 @@ namespace MivoTro.Services
 				_database.BeginTransaction();
 				foreach (var leave in applications)
 				{
-					_database.Delete<LeaveApplication>(leave.Id);
+					DeleteLeaveApplication(leave.Id);
 					_database.Table<LeaveException>().Delete(d => d.SessionId == leave.SessionId && d.ReferenceNumber == leave.ReferenceNumber);
 				}
 				_database.Commit();

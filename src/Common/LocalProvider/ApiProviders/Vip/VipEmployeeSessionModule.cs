@@ -71,7 +71,7 @@ namespace MivoTro.ApiProviders.Vip
                         {
                             await response.EnsureSuccessCodeAsync();
 
-                            var responseToken = ((string)response.Headers.GetValues("Set-Cookie").First(x => x.StartsWith("PeopleEssUser"))).NullToEmpty();
+                            var responseToken = (response.Headers.TryGetValues("Set-Cookie", out var cookies) ? cookies.FirstOrDefault(x => x.StartsWith("PeopleEssUser")) : null).NullToEmpty();
                             responseToken = Regex.Replace(responseToken, "(PeopleEssUser=)", "").NullToEmpty();
                             responseToken = responseToken.Split(';')[0].NullToEmpty();
                             if (string.IsNullOrEmpty(responseToken)) //Non-existent SetCookies in responseMessage

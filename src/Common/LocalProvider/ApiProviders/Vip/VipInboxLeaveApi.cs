@@ -92,7 +92,7 @@ namespace MivoTro.ApiProviders.Vip
                     leave.StepStatus = vipLeave.StepStatus;
                     leave.IsEscalated = vipLeave.IsEscalated;
                     leave.DateSubmitted = vipLeave.DateSubmitted;
-                    leave.IsEscalation = vipLeave.IsEscalated;
+                    leave.IsEscalation = vipLeave.IsEscalation;
                     leave.WorkflowBOID = vipLeave.WorkflowBOID;
                     leave.WorkflowTypeID = vipLeave.WorkflowTypeID;
                     leave.EntitlementUnits = vipLeave.EntitlementUnits;
@@ -399,7 +399,7 @@ namespace MivoTro.ApiProviders.Vip
 
                 public override async Task<System.IO.Stream> OpenReadStreamAsync(CancellationToken cancellationToken)
                 {
-                    var response = await _session.HttpGetAsync(Uri.EscapeUriString($"api/content/getFileFromServer/{_vipAttachment.ID}/{_vipAttachment.FileName}/{Extension}")
+                    var response = await _session.HttpGetAsync($"api/content/getFileFromServer/{_vipAttachment.ID}/{Uri.EscapeDataString(_vipAttachment.FileName)}/{Uri.EscapeDataString(Extension)}"
                                                  , HttpCompletionOption.ResponseHeadersRead
                                                  , cancellationToken);
 
