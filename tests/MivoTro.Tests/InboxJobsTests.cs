@@ -54,6 +54,7 @@ namespace MivoTro.Tests
             await using var server = await Server.StartAsync();
             var (transaction, _) = await ApplyAsync(server, 7, 2, "Sick");
             await AttachAsync(server, transaction);
+            await AttachAsync(server, transaction); // a second document of the same name
             using (var phone = server.StartPhone())
             {
                 server.Register(phone, "john.smith");
@@ -61,6 +62,7 @@ namespace MivoTro.Tests
                 var details = Tap(phone, "Sick Leave", 1);
                 Assert.Contains("Reason: Flu", details);
                 Assert.Contains("Comment: Sick", details);
+                Assert.Equal(2, details.Split("(DoctorNote.pdf)").Length - 1);
                 Tap(phone, "ic_info");
                 Assert.Contains("Reference No.: REF-7", Terminal.Out.ToString());
                 Tap(phone, "DoctorNote.pdf");

@@ -217,7 +217,7 @@ namespace MivoTro.ViewModels
         {
             return _commandPreventer.GuardAsync(async () =>
             {
-                await GuardExceptionAsync(() =>
+                await GuardExceptionAsync(async () =>
                 {
                     var selectedLeaveItems = new List<LeaveViewModel>();
                     foreach (var groupItem in InboxGroupItems)
@@ -228,7 +228,7 @@ namespace MivoTro.ViewModels
 
                     foreach (var item in selectedLeaveItems)
                     {
-                        _inboxLeaveService.SubmitReject(item.Leave.Id);
+                        await _inboxLeaveService.SubmitReject(item.Leave.Id);
                     }
                     _analytic.InboxAppliedLeave("Reject", (selectedLeaveItems?.Count()).GetValueOrDefault());
                 });
@@ -239,7 +239,7 @@ namespace MivoTro.ViewModels
         {
             return _commandPreventer.GuardAsync(async () =>
             {
-                await GuardExceptionAsync(() =>
+                await GuardExceptionAsync(async () =>
                 {
                     var selectedLeaveItems = new List<LeaveViewModel>();
                     foreach (var groupItem in InboxGroupItems)
@@ -250,7 +250,7 @@ namespace MivoTro.ViewModels
 
                     foreach (var item in selectedLeaveItems)
                     {
-                        _inboxLeaveService.SubmitApprove(item.Leave.Id);
+                        await _inboxLeaveService.SubmitApprove(item.Leave.Id);
                     }
                     _analytic.InboxAppliedLeave("Approve", (selectedLeaveItems?.Count()).GetValueOrDefault());
                 });
@@ -258,7 +258,7 @@ namespace MivoTro.ViewModels
             });
         }
 
-        public async void ViewLeave(InboxLeave inboxLeave)
+        public async Task ViewLeave(InboxLeave inboxLeave)
         {
             await GuardExceptionAsync(async () =>
             {
@@ -291,7 +291,7 @@ namespace MivoTro.ViewModels
             await GuardExceptionAsync(async () => { await _inboxLeaveService.InboxSyncOp.UpdateResultAsync(true); });
         }
 
-        public async void ApproveLeave(LeaveViewModel leave)
+        public async Task ApproveLeave(LeaveViewModel leave)
         {
             await GuardExceptionAsync(async () =>
             {
@@ -402,6 +402,8 @@ namespace MivoTro.ViewModels
                     inboxLeaveService.InboxMonitor[vm.Leave.Id].Changed += InboxLeave_Changed;
                     vm.PropertyChanged += Vm_PropertyChanged;
                 }
+
+                TotalSelectedItem = (this.Where(x => x.SelectedItem)).Count();
             }
 
             private void Vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -552,9 +554,9 @@ namespace MivoTro.ViewModels
                 _parent = parent;
                 ReentrantPreventer commandPreventer = new ReentrantPreventer();
 
-                ApproveCommand = new Command(() => { commandPreventer.Guard(() => _parent.ApproveLeave(this)); });
+                ApproveCommand = new Command(async () => { await commandPreventer.GuardAsync(() => _parent.ApproveLeave(this)); });
 
-                ViewCommand = new Command(() => { commandPreventer.Guard(() => _parent.ViewLeave(Leave)); });
+                ViewCommand = new Command(async () => { await commandPreventer.GuardAsync(() => _parent.ViewLeave(Leave)); });
             }
 
             public void SetIsActionEnabled(bool isActionEnabled)

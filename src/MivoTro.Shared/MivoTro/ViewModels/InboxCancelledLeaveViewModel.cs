@@ -155,6 +155,8 @@ namespace MivoTro.ViewModels
                     inboxCancelledLeaveService.InboxMonitor[vm.Leave.Id].Changed += InboxLeave_Changed;
                     vm.PropertyChanged += Vm_PropertyChanged;
                 }
+
+                TotalSelectedItem = this.Where(x => x.SelectedItem).Count();
             }
 
             private void Vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -336,19 +338,19 @@ namespace MivoTro.ViewModels
 
                 var commandPreventer = new ReentrantPreventer();
 
-                ApproveCommand = new Command(() =>
+                ApproveCommand = new Command(async () =>
                 {
-                    commandPreventer.Guard(() =>
+                    await commandPreventer.GuardAsync(() =>
                     {
-                        _parent.ApproveLeave(this);
+                        return _parent.ApproveLeave(this);
                     });
                 });
 
-                ViewCommand = new Command(() =>
+                ViewCommand = new Command(async () =>
                 {
-                    commandPreventer.Guard(() =>
+                    await commandPreventer.GuardAsync(() =>
                     {
-                        _parent.ViewLeave(Leave);
+                        return _parent.ViewLeave(Leave);
                     });
                 });
             }
@@ -613,7 +615,7 @@ namespace MivoTro.ViewModels
         {
             return _commandPreventer.GuardAsync(() =>
             {
-                return GuardExceptionAsync(() =>
+                return GuardExceptionAsync(async () =>
                 {
                     var inboxDataList = new List<CancelledLeaveViewModel>();
 
@@ -631,7 +633,7 @@ namespace MivoTro.ViewModels
                     // Submit each selected leave.
                     foreach (var item in inboxDataList)
                     {
-                        _inboxCancelledLeaveService.SubmitReject(item.Leave.Id);
+                        await _inboxCancelledLeaveService.SubmitReject(item.Leave.Id);
                     }
 
                     _analytic.InboxCancelledLeave("Reject", inboxDataList.Count());
@@ -643,7 +645,7 @@ namespace MivoTro.ViewModels
         {
             return _commandPreventer.GuardAsync(() =>
             {
-                return GuardExceptionAsync(() =>
+                return GuardExceptionAsync(async () =>
                 {
                     var inboxDataList = new List<CancelledLeaveViewModel>();
 
@@ -661,7 +663,7 @@ namespace MivoTro.ViewModels
                     // Submit each selected leave.
                     foreach (var item in inboxDataList)
                     {
-                        _inboxCancelledLeaveService.SubmitApprove(item.Leave.Id);
+                        await _inboxCancelledLeaveService.SubmitApprove(item.Leave.Id);
                     }
 
                     _analytic.InboxCancelledLeave("Approve", inboxDataList.Count());
@@ -669,7 +671,7 @@ namespace MivoTro.ViewModels
             });
         }
 
-        public async void ViewLeave(InboxCancelledLeave inboxLeave)
+        public async Task ViewLeave(InboxCancelledLeave inboxLeave)
         {
             await GuardExceptionAsync(async () =>
             {
@@ -703,7 +705,7 @@ namespace MivoTro.ViewModels
             });
         }
 
-        public async void ApproveLeave(CancelledLeaveViewModel leave)
+        public async Task ApproveLeave(CancelledLeaveViewModel leave)
         {
             await GuardExceptionAsync(async () =>
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Autofac;
 using Xamarin.Forms;
@@ -31,9 +32,9 @@ namespace MivoTro.ViewModels
 
             var commandPreventer = new ReentrantPreventer();
 
-            ApproveCommand = new Command(() => commandPreventer.Guard(ApproveLeave));
-            RejectCommand = new Command(() => commandPreventer.Guard(RejectLeave));
-            ResubmitCommand = new Command(() => commandPreventer.Guard(ResubmitLeave));
+            ApproveCommand = new Command(async () => await commandPreventer.GuardAsync(ApproveLeave));
+            RejectCommand = new Command(async () => await commandPreventer.GuardAsync(RejectLeave));
+            ResubmitCommand = new Command(async () => await commandPreventer.GuardAsync(ResubmitLeave));
             MoreInfoCommand = new Command(() => commandPreventer.Guard(PopExtraInfo));
         }
 
@@ -195,7 +196,7 @@ namespace MivoTro.ViewModels
         readonly IDataStore _dataStore;
         Models.InboxLeave _leave;
 
-        async void ResubmitLeave()
+        async Task ResubmitLeave()
         {
             await GuardExceptionAsync(async () =>
             {
@@ -205,7 +206,7 @@ namespace MivoTro.ViewModels
             });
         }
 
-        async void RejectLeave()
+        async Task RejectLeave()
         {
             await GuardExceptionAsync(async () =>
             {
@@ -215,7 +216,7 @@ namespace MivoTro.ViewModels
             });
         }
 
-        async void ApproveLeave()
+        async Task ApproveLeave()
         {
             await GuardExceptionAsync(async () =>
             {
@@ -258,7 +259,7 @@ namespace MivoTro.ViewModels
             EmployeeDescription = Leave.FirstName + " " + Leave.LastName + " - " + Leave.EmployeeCode;
 
             var attachments = _inboxLeaveService.GetInboxAttachments(Leave.Id).ToList();
-            Attachments = attachments.ToDictionary(x => x.DocumentName, x => new InboxLeaveAttachmentViewModel(this, x));
+            Attachments = attachments.ToDictionary(x => x.Id.ToString(), x => new InboxLeaveAttachmentViewModel(this, x));
 
             CanResubmit = _inboxLeaveService.GetResubmitPermission();
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
 using Autofac;
@@ -148,12 +149,12 @@ namespace MivoTro.ViewModels
             _analytic = analytic;
 
             var commandPreventer = new ReentrantPreventer();
-            ApproveCommand = new Command(() => { commandPreventer.Guard (ApproveLeaveCancellation);});
-            RejectCommand = new Command(() => { commandPreventer.Guard(RejectLeave); });
+            ApproveCommand = new Command(async () => { await commandPreventer.GuardAsync(ApproveLeaveCancellation);});
+            RejectCommand = new Command(async () => { await commandPreventer.GuardAsync(RejectLeave); });
             MoreInfoCommand = new Command(() => { commandPreventer.Guard(PopExtraInfo); });
         }
 
-        private async void RejectLeave()
+        private async Task RejectLeave()
         {
             await GuardExceptionAsync(async () =>
             {
@@ -163,7 +164,7 @@ namespace MivoTro.ViewModels
             });
         }
 
-        private async void ApproveLeaveCancellation()
+        private async Task ApproveLeaveCancellation()
         {
             await GuardExceptionAsync(async () =>
             {
