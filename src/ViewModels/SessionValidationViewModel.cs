@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Input;
 
 using Xamarin.Forms;
@@ -113,13 +114,13 @@ namespace MivoTro.ViewModels
             Title = "Session Validation";
 
             //Commands
-            ProceedPinLoginCommand = new Command(() => { _commandPreventer.Guard(ProceedPinLogin); });
-            ProceedFingerprintLoginCommand = new Command(() => { _commandPreventer.Guard(ProceedFingerprintLogin); });
-            ChangeSessionCommand = new Command(() => { _commandPreventer.Guard(ChangeSession); });
-            ForgotPasswordCommand = new Command(() => { _commandPreventer.Guard(ForgotPassword); });
+            ProceedPinLoginCommand = new Command(async () => { await _commandPreventer.GuardAsync(ProceedPinLogin); });
+            ProceedFingerprintLoginCommand = new Command(async () => { await _commandPreventer.GuardAsync(ProceedFingerprintLogin); });
+            ChangeSessionCommand = new Command(async () => { await _commandPreventer.GuardAsync(ChangeSession); });
+            ForgotPasswordCommand = new Command(async () => { await _commandPreventer.GuardAsync(ForgotPassword); });
         }
         #endregion
-        private async void ForgotPassword()
+        private async Task ForgotPassword()
         {
             await GuardExceptionAsync(async () =>
             {
@@ -151,7 +152,7 @@ namespace MivoTro.ViewModels
         /// <summary>
         /// Proceeds the pin login.
         /// </summary>
-        private async void ProceedPinLogin()
+        private async Task ProceedPinLogin()
         {
             await GuardExceptionAsync(async () =>
             {
@@ -175,7 +176,7 @@ namespace MivoTro.ViewModels
         /// <summary>
         /// Proceeds the fingerprint login.
         /// </summary>
-        private async void ProceedFingerprintLogin()
+        private async Task ProceedFingerprintLogin()
         {
             await GuardExceptionAsync(async () =>
             {
@@ -227,7 +228,7 @@ namespace MivoTro.ViewModels
         /// <summary>
         /// Changes the session.
         /// </summary>
-        private async void ChangeSession()
+        private async Task ChangeSession()
         {
             await NavigationCoordinator.SetAsync<SessionViewModel>(false);
         }

@@ -135,9 +135,9 @@ namespace MivoTro.ViewModels
             _analytic = analytic;
             //Link to commands.
                 var commandPreventer = new ReentrantPreventer();
-                ChangeSessionCommand = new Command(() => { commandPreventer.Guard(ChangeSession); });
-                RemoveSessionCommand = new Command(() => { commandPreventer.Guard(RemoveSession); });
-                RegisterDeviceCommand = new Command(() => { commandPreventer.Guard(RegisterDevice); });
+                ChangeSessionCommand = new Command(async () => { await commandPreventer.GuardAsync(ChangeSession); });
+                RemoveSessionCommand = new Command(async () => { await commandPreventer.GuardAsync(RemoveSession); });
+                RegisterDeviceCommand = new Command(async () => { await commandPreventer.GuardAsync(RegisterDevice); });
 
             //Update session view model when sync for employee info completes
                 _employeeService.EmployeePhotoSyncOp.SyncBegin += (s, e) => { UpdateIsLoadingState(); };
@@ -212,7 +212,7 @@ namespace MivoTro.ViewModels
         /// <summary>
         /// Changes to a different active user session.
         /// </summary>
-        private async void ChangeSession()
+        private async Task ChangeSession()
         {
             await GuardExceptionAsync(async () => 
             {
@@ -253,7 +253,7 @@ namespace MivoTro.ViewModels
         /// <summary>
         /// Remove selected session.
         /// </summary>
-        private async void RemoveSession()
+        private async Task RemoveSession()
         {
             await GuardExceptionAsync(async () =>
                 {
@@ -291,7 +291,7 @@ namespace MivoTro.ViewModels
                 });
         }
 
-        private async void RegisterDevice()
+        private async Task RegisterDevice()
         {
             await GuardExceptionAsync(async () =>
             {

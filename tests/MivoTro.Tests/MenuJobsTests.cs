@@ -8,6 +8,7 @@ using Autofac;
 using MivoTro.Enums;
 using MivoTro.Interfaces;
 using MivoTro.Phone;
+using MivoTro.ViewModels;
 using MivoTro.Views;
 using Xunit;
 
@@ -96,8 +97,10 @@ namespace MivoTro.Tests
             phone.Answer("jane-pass");
             Tap(phone, "Enable PDF Password");
             phone.Execute("type 1 secret1");
-            Tap(phone, "(Change PDF Password)");
-            Assert.Contains("PDF password successfully changed.", Terminal.Out.ToString());
+            var change = ((PdfPasswordViewModel)phone.CurrentPage.BindingContext).ResetPasswordCommand;
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => { change.Execute(null); change.Execute(null); }); // tapped twice quickly
+            phone.Screen();
+            Assert.Single(Terminal.Out.ToString().Split("PDF password successfully changed.").Skip(1));
             Assert.IsType<PreferencesView>(phone.CurrentPage);
             lock (server.State.Sync)
                 Assert.Equal("secret1", server.State.Decrypt(server.State.FindUser("jane.doe").PdfPasswordEncrypted));

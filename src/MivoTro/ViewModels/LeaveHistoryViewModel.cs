@@ -149,7 +149,7 @@ namespace MivoTro.ViewModels
 
             return listViewModel;
         }
-        private async void DeleteLeaveApplication(LeaveViewModel cancelLeave)
+        private async Task DeleteLeaveApplication(LeaveViewModel cancelLeave)
         {
             await GuardExceptionAsync (async () =>
             {
@@ -166,7 +166,7 @@ namespace MivoTro.ViewModels
                 }
             });
         }
-        private async void CancelLeaveApplication(LeaveViewModel cancelLeave)
+        private async Task CancelLeaveApplication(LeaveViewModel cancelLeave)
         {
             await GuardExceptionAsync (async () => 
             {
@@ -193,7 +193,7 @@ namespace MivoTro.ViewModels
                 }
             });
         }
-        private async void EditLeaveApplication(LeaveViewModel editLeave)
+        private async Task EditLeaveApplication(LeaveViewModel editLeave)
         {
             if (editLeave.Leave.State == (int) Enums.LeaveApplicationState.ApprovalFailedWithWarning)
             {
@@ -360,9 +360,9 @@ namespace MivoTro.ViewModels
 
                 _parent = parent;
                 var commandPreventer = new MivoTro.Core.ReentrantPreventer();
-                DeleteCommand = new Command(() => commandPreventer.Guard(() => _parent.DeleteLeaveApplication(this)));
-                EditCommand = new Command(() => commandPreventer.Guard(() => _parent.EditLeaveApplication(this)));
-                CancelCommand = new Command(() => commandPreventer.Guard(() => _parent.CancelLeaveApplication(this)));
+                DeleteCommand = new Command(async () => await commandPreventer.GuardAsync(() => _parent.DeleteLeaveApplication(this)));
+                EditCommand = new Command(async () => await commandPreventer.GuardAsync(() => _parent.EditLeaveApplication(this)));
+                CancelCommand = new Command(async () => await commandPreventer.GuardAsync(() => _parent.CancelLeaveApplication(this)));
             }
 
             void RefreshProperties()
@@ -430,6 +430,11 @@ namespace MivoTro.ViewModels
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(StatusColor)));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CanEdit)));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CanDelete)));
+                }
+
+                if (Leave.ProcessStatusDisplay != e.Previous.ProcessStatusDisplay)
+                {
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(StatusDisplay)));
                 }
 
                 if (Leave.StartDate != e.Previous.StartDate || Leave.EndDate != e.Previous.EndDate ||

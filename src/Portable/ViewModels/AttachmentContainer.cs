@@ -26,6 +26,7 @@ namespace MivoTro.ViewModels
             get { return _attachmentsLut.Values; }
             set
             {
+                var attachments = value.ToList();
                 foreach (var att in _attachmentsLut.Values.ToList().Select(d => d.DocumentId))
                 {
                     RemoveAttachment(att);
@@ -33,7 +34,7 @@ namespace MivoTro.ViewModels
 
                 _attachmentsLut.Clear();
 
-                foreach (var att in value)
+                foreach (var att in attachments)
                 {
                     AddAttachment(att);
                 }

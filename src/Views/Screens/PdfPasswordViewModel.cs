@@ -1,6 +1,7 @@
 namespace MivoTro.ViewModels
 {
     using System;
+    using System.Threading.Tasks;
     using MivoTro.ViewFactory;
     using MivoTro.Interfaces;
     using Xamarin.Forms;
@@ -40,15 +41,15 @@ namespace MivoTro.ViewModels
 
             var commandPreventer = new Core.ReentrantPreventer();
 
-            this.ResetPasswordCommand = new Command(() => commandPreventer.Guard(this.ResetPassword));
-            this.RemovePasswordCommand = new Command(() => commandPreventer.Guard(this.RemovePassword));
+            this.ResetPasswordCommand = new Command(async () => await commandPreventer.GuardAsync(this.ResetPassword));
+            this.RemovePasswordCommand = new Command(async () => await commandPreventer.GuardAsync(this.RemovePassword));
         }
 
         #endregion
 
         #region Commands
 
-        private async void ResetPassword()
+        private async Task ResetPassword()
         {
             await this.GuardExceptionAsync(async () =>
             {
@@ -62,7 +63,7 @@ namespace MivoTro.ViewModels
             });
         }
 
-        private async void RemovePassword()
+        private async Task RemovePassword()
         {
             await this.GuardExceptionAsync(async () =>
             {

@@ -1,6 +1,7 @@
 namespace MivoTro.ViewModels
 {
     using System;
+    using System.Threading.Tasks;
 
     using Autofac;
 
@@ -59,14 +60,14 @@ namespace MivoTro.ViewModels
             this._sessionService = sessionService;
             this.Title = "Register Device";
 
-            this.CancelCommand = new Command(() => this._reentrantPreventer.Guard(this.CancelScanning));
-            this.HelpCommand = new Command(() => this._reentrantPreventer.Guard(this.Help));
+            this.CancelCommand = new Command(async () => await this._reentrantPreventer.GuardAsync(this.CancelScanning));
+            this.HelpCommand = new Command(async () => await this._reentrantPreventer.GuardAsync(this.Help));
         }
         #endregion
 
         #region Commands
 
-        private async void Help()
+        private async Task Help()
         {
             await this.GuardExceptionAsync(
                 async () =>
@@ -79,7 +80,7 @@ namespace MivoTro.ViewModels
                     });
         }
 
-        private async void CancelScanning()
+        private async Task CancelScanning()
         {
             await this.GuardExceptionAsync(
                 async () =>

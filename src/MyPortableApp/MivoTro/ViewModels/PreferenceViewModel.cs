@@ -221,10 +221,10 @@ namespace MivoTro.ViewModels
 
             var commandPreventer = new ReentrantPreventer();
 
-            LocalPinCommand = new Command(() => commandPreventer.Guard(LocalPinSetup));
+            LocalPinCommand = new Command(async () => await commandPreventer.GuardAsync(LocalPinSetup));
             PdfPinCommand = new Command(async () => await commandPreventer.GuardAsync(PdfPinSetup));
-            ViewPrivacyPolicyCommand = new Command(() => commandPreventer.Guard(ViewPrivacyPolicy));
-            ViewTermsOfUseCommand = new Command(() => commandPreventer.Guard(ViewTermsOfUse));
+            ViewPrivacyPolicyCommand = new Command(async () => await commandPreventer.GuardAsync(ViewPrivacyPolicy));
+            ViewTermsOfUseCommand = new Command(async () => await commandPreventer.GuardAsync(ViewTermsOfUse));
         }
 
         public async Task NavigateToLocalPinSettingAsync()
@@ -249,7 +249,7 @@ namespace MivoTro.ViewModels
             }
         }
 
-        private async void LocalPinSetup()
+        private async Task LocalPinSetup()
         {
             await GuardExceptionAsync(async () =>
             {
@@ -330,9 +330,9 @@ namespace MivoTro.ViewModels
             });
         }
 
-        public async void ViewPrivacyPolicy()
+        public async Task ViewPrivacyPolicy()
         {
-            await GuardExceptionAsync(() =>
+            await GuardExceptionAsync(async () =>
             {
                 var vm = new GeneralWebViewModel(ConfigurationStore, NavigationCoordinator);
                 vm.Title = "Privacy Policy";
@@ -355,13 +355,13 @@ namespace MivoTro.ViewModels
                                 "</body>" +
                             "</html>"
                 };
-                NavigationCoordinator.PushAsync<GeneralWebViewModel>(vm);
+                await NavigationCoordinator.PushAsync<GeneralWebViewModel>(vm);
             });
         }
 
-        public async void ViewTermsOfUse()
+        public async Task ViewTermsOfUse()
         {
-            await GuardExceptionAsync(() =>
+            await GuardExceptionAsync(async () =>
             {
                 var vm = new GeneralWebViewModel(ConfigurationStore, NavigationCoordinator);
                 vm.Title = "Terms & Conditions";
@@ -383,7 +383,7 @@ namespace MivoTro.ViewModels
                                 "</body>" +
                             "</html>"
                 };
-                NavigationCoordinator.PushAsync<GeneralWebViewModel>(vm);
+                await NavigationCoordinator.PushAsync<GeneralWebViewModel>(vm);
             });
         }
 

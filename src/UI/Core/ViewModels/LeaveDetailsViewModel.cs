@@ -251,10 +251,12 @@ namespace MivoTro.ViewModels
             {
                 if (Leave.Id != 0)
                 {
+                    var resubmitted = false;
                     try
                     {
                         if (await PromptAlert(null, "Confirm to Re-Submit?", "Yes", "No"))
                         {
+                            resubmitted = true;
                             using (UserDialogs.Instance.Loading("Submitting...", null, null, true))
                             {
                                 //Resubmit
@@ -283,7 +285,8 @@ namespace MivoTro.ViewModels
                     }
                     finally
                     {
-                        _analytic.LeaveApplication(Leave, true);
+                        if (resubmitted)
+                            _analytic.LeaveApplication(Leave, true);
                     }
                 }
             });

@@ -94,7 +94,7 @@ namespace MivoTro.ViewModels
 		public async Task<bool> PromptAlert(string title, string message, string accept, string cancel)
 	    {
 		    var alert = _activeHandler as IAlertBoolPrompter;
-		    bool? response = await alert?.PromptAlert(title, message, accept, cancel);
+		    bool? response = await (alert?.PromptAlert(title, message, accept, cancel) ?? Task.FromResult(false));
 		    
 		    return response == true ? true : false;
 	    }
@@ -102,7 +102,7 @@ namespace MivoTro.ViewModels
 	    protected async Task NotifyOperationSucceeded(string operationName, string operationMessage, params object[] operationArguments)
 	    {
 		    var listener = _activeHandler as IViewModelOperationSucceededListener;
-		    await listener?.OnViewModelOperationSucceeded(operationName, operationMessage, operationArguments);
+		    await (listener?.OnViewModelOperationSucceeded(operationName, operationMessage, operationArguments) ?? GlobalConstant.CompletedTask);
 	    }
 
 		protected async Task NotifyOperationFailed(string operationName, string operationMessage, params object[] operationArguments)
@@ -206,7 +206,7 @@ namespace MivoTro.ViewModels
 			if (NavigationCoordinator.ActiveViewModel == this)
 			{
 				var failListener = _activeHandler as IViewModelOperationFailedListener;
-				await failListener?.OnViewModelOperationFailed(operationName, operationMessage, operationArguments);
+				await (failListener?.OnViewModelOperationFailed(operationName, operationMessage, operationArguments) ?? GlobalConstant.CompletedTask);
 			}
 		}
 

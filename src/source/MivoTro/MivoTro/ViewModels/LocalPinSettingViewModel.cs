@@ -6,6 +6,7 @@ using MivoTro.Interfaces;
 using MivoTro.ViewFactory;
 using System;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using MivoTro.Controls.ApolloStyle;
@@ -107,16 +108,16 @@ namespace MivoTro.ViewModels
             _analytic = analytic;
             this.Title = "Local PIN";
             var commandPreventer = new ReentrantPreventer();
-            this.ResetPasswordCommand = new Command(() => commandPreventer.Guard(ResetPassword));
-            this.RemovePasswordCommand = new Command(() => commandPreventer.Guard(RemovePassword));
-            this.ToggleFingerprintEnrollmentCommand = new Command(() => commandPreventer.Guard(ToggleFingerprintEnrollment));
+            this.ResetPasswordCommand = new Command(async () => await commandPreventer.GuardAsync(ResetPassword));
+            this.RemovePasswordCommand = new Command(async () => await commandPreventer.GuardAsync(RemovePassword));
+            this.ToggleFingerprintEnrollmentCommand = new Command(async () => await commandPreventer.GuardAsync(ToggleFingerprintEnrollment));
             _localPinService.ActiveSessionPinEnableChanged += (s, e) => IsPinEnabled = _localPinService.IsActiveSessionPinEnabled;
             IsPinEnabled = _localPinService.IsActiveSessionPinEnabled;
             _localPinService.ActiveSessionFingerprintEnrollmentChanged += (s, e) => IsFingerprintEnrolled = _localPinService.IsActiveSessionFingerprintEnrolled;
             IsFingerprintEnrolled = _localPinService.IsActiveSessionFingerprintEnrolled;
         }
 
-        private async void RemovePassword()
+        private async Task RemovePassword()
         {
             await GuardExceptionAsync(async () =>
                 {
@@ -128,7 +129,7 @@ namespace MivoTro.ViewModels
             );
         }
 
-        private async void ResetPassword()
+        private async Task ResetPassword()
         {
             await GuardExceptionAsync(async () =>
                 {
@@ -182,7 +183,7 @@ namespace MivoTro.ViewModels
             );
         }
 
-        private async void ToggleFingerprintEnrollment()
+        private async Task ToggleFingerprintEnrollment()
         {
             await GuardExceptionAsync(async () =>
                 {

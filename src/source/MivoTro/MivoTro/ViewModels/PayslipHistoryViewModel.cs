@@ -395,11 +395,11 @@ namespace MivoTro.ViewModels
 
                 var commandPreventer = new ReentrantPreventer();
 
-                this.ActionCommand = new Command(() => commandPreventer.Guard(DoAction));
+                this.ActionCommand = new Command(async () => await commandPreventer.GuardAsync(DoAction));
                 this.DeleteCommand = new Command(() => commandPreventer.Guard(DoDelete));
             }
 
-            private async void DoAction()
+            private async Task DoAction()
             {
                 await _parent.GuardExceptionAsync(async () =>
                     {
