@@ -15,7 +15,7 @@ namespace MivoTro.Utility
 			var permissionStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(permission);
 			var requestPermission = false;
 
-			if (permissionStatus == PermissionStatus.Unknown)
+			if (permissionStatus == PermissionStatus.Denied)
 			{
 				if (Device.RuntimePlatform == Device.iOS)
 				{
@@ -81,9 +81,9 @@ namespace MivoTro.Utility
 			if (resultPermissions.Any(x => x.Value != PermissionStatus.Granted))
 			{
 				//Deny before, to request to show the alert
-				if (Device.RuntimePlatform == Device.iOS)
+				if (Device.RuntimePlatform == Device.iOS && !resultPermissions.Any(x => x.Value == PermissionStatus.Unknown))
 				{
-					return await RequestToOpenAppSettings(permissions);
+					return await RequestToOpenAppSettings(resultPermissions);
 				}
 				else
 				{

@@ -22,5 +22,13 @@ namespace MivoTro.Tests
 
             Assert.Equal(serverBound, leave.IsServerBound());
         }
+
+        [Fact]
+        public void APropertyPathThroughANullValueReadsAsNull()
+        {
+            var leave = new LeaveApplication();
+
+            Assert.Null(leave.TryGetPropertyValue("Description.Length"));
+        }
     }
 }

@@ -8,8 +8,10 @@ using Autofac;
 using MivoTro.Enums;
 using MivoTro.Interfaces;
 using MivoTro.Phone;
+using MivoTro.ViewFactory;
 using MivoTro.ViewModels;
 using MivoTro.Views;
+using Xamarin.Forms;
 using Xunit;
 
 namespace MivoTro.Tests
@@ -232,6 +234,40 @@ namespace MivoTro.Tests
             Assert.Contains("Un-authorized access.", Terminal.Out.ToString());
             Assert.IsType<IntroView>(phone.CurrentPage);
             Assert.Equal(new[] { "[1]  Register Device" }, MenuRows(phone.Execute("menu")));
+        }
+
+        [Fact]
+        public async Task TheMenusCoordinatorClearsOnlyThePagesBehindTheCurrentOneAndFreesItsLockWithoutANavigationPage()
+        {
+            var masterDetail = new MasterDetailView { Detail = new NavigationPage(new ContentPage()) };
+            var coordinator = new MasterDetailNavigationCoordinator(masterDetail, null, null, null);
+            var current = new ContentPage();
+            await masterDetail.Detail.Navigation.PushAsync(current);
+            coordinator.ClearBackStack();
+            Assert.Equal(new Page[] { current }, masterDetail.Detail.Navigation.NavigationStack);
+
+            masterDetail.Detail = new ContentPage();
+            Assert.Null(await coordinator.PopAsync());
+            Assert.False(NavigationLock.Locked);
+            Assert.Null(await coordinator.PopModalAsync());
+            Assert.False(NavigationLock.Locked);
+        }
+
+        [Fact]
+        public async Task ThePlainCoordinatorClearsTheBackStackAndSwapsTheOnlyPageForTheNewOne()
+        {
+            var navigation = new NavigationPage(new ContentPage());
+            await navigation.PushAsync(new ContentPage(), false);
+            var builder = new ContainerBuilder();
+            builder.RegisterType<GeneralWebView>();
+            var views = new SimpleViewFactory(builder.Build());
+            views.RegisterPage<GeneralWebViewModel, GeneralWebView>();
+            var coordinator = new NavigationCoordinator(new Lazy<NavigationPage>(() => navigation), views);
+
+            coordinator.ClearBackStack();
+            Assert.Single(navigation.Navigation.NavigationStack);
+            var viewModel = await coordinator.SwapAsync(new GeneralWebViewModel(null, coordinator));
+            Assert.Same(viewModel, Assert.Single(navigation.Navigation.NavigationStack).BindingContext);
         }
 
         static IEnumerable<string> MenuRows(string menu) => menu.Split('\n').Select(l => l.TrimEnd()).Where(l => l.StartsWith("["));

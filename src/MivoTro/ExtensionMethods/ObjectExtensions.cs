@@ -36,8 +36,9 @@ namespace MivoTro.ExtensionMethods
             return obj;
         }
 
-        private static object? ReadPropertyValue(object obj, string propertyName, params object[] index)
+        private static object? ReadPropertyValue(object? obj, string propertyName, params object[] index)
         {
+            if (obj == null) return null;
             Type type = obj.GetType();
             var prop = type.GetRuntimeProperty(propertyName);
             if (prop == null)

@@ -56,8 +56,9 @@ namespace MivoTro.ViewFactory
                     var oldPage = await navigation.Navigation.PopAsync(false);
                     NavigationLock.ReleaseLock();
 
-                    return DisposePage(oldPage) as IViewModel;
+                    return oldPage == null ? null : DisposePage(oldPage) as IViewModel;
                 }
+                NavigationLock.ReleaseLock();
             }
             catch (Exception)
             {
@@ -82,6 +83,7 @@ namespace MivoTro.ViewFactory
 
                     return DisposePage(oldPage) as IViewModel;
                 }
+                NavigationLock.ReleaseLock();
             }
             catch (Exception)
             {
@@ -113,7 +115,7 @@ namespace MivoTro.ViewFactory
             var navigation = _masterDetailPage.Detail as NavigationPage;
             if (navigation != null)
             {
-                var oldPages = navigation.Navigation.NavigationStack.ToArray();
+                var oldPages = navigation.Navigation.NavigationStack.Where(page => page != navigation.CurrentPage).ToArray();
 
                 foreach (var oldPage in oldPages)
                 {

@@ -39,7 +39,7 @@ namespace MivoTro.Utility
             }
             if(millisecondsDuration > 0)
             {
-                using(_cancellationSource = new CancellationTokenSource())
+                using(var source = _cancellationSource = new CancellationTokenSource())
                 {
                     try
                     {
@@ -56,7 +56,8 @@ namespace MivoTro.Utility
                     { }
                     finally
                     {
-                        _cancellationSource = null;
+                        if(_cancellationSource == source)
+                            _cancellationSource = null;
                     }
                 }
             }

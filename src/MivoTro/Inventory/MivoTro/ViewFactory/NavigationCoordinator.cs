@@ -21,7 +21,7 @@ namespace MivoTro.ViewFactory
         public void ClearBackStack()
         {
             var nav = _navigation.Value.Navigation;
-            foreach(var page in nav.NavigationStack.ToList())
+            foreach(var page in nav.NavigationStack.Where(p => p != _navigation.Value.CurrentPage).ToList())
             {
                 nav.RemovePage(page);
                 DisposePage(page);
@@ -41,7 +41,7 @@ namespace MivoTro.ViewFactory
                 {
                     var page = await _navigation.Value.Navigation.PopAsync();
                     NavigationLock.ReleaseLock();
-                    return DisposePage(page) as IViewModel;
+                    return page == null ? null : DisposePage(page) as IViewModel;
                 }
             }
             catch(Exception)
@@ -179,7 +179,7 @@ namespace MivoTro.ViewFactory
                     viewModel?.NavigatingTo(stateObject);
                     var nav = _navigation.Value.Navigation;
                     var oldPage = _navigation.Value.CurrentPage;
-                    if(Device.RuntimePlatform == Device.Android)
+                    if(Device.RuntimePlatform == Device.Android && nav.NavigationStack.Count > 1)
                     {
                         await nav.PopAsync();
                         await nav.PushAsync(view, animated);

@@ -168,7 +168,7 @@ namespace MivoTro.Utility
 			{
 				List<TKey> needBeRemovedList = null;
 
-				foreach (ChangedMonitor monitor in _objectMonitorLut.Values)
+				foreach (ChangedMonitor monitor in new List<ChangedMonitor>(_objectMonitorLut.Values))
 				{
 					if (monitor.HasEventSubscriber)
 					{
