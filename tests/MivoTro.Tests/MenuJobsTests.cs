@@ -99,8 +99,8 @@ namespace MivoTro.Tests
             phone.Answer("jane-pass");
             Tap(phone, "Enable PDF Password");
             phone.Execute("type 1 secret1");
-            var change = ((PdfPasswordViewModel)phone.CurrentPage.BindingContext).ResetPasswordCommand;
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => { change.Execute(null); change.Execute(null); }); // tapped twice quickly
+            var change = (Button)phone.LastScreen.Targets.First(t => t.Text?.Contains("(Change PDF Password)") == true).Element;
+            Device.BeginInvokeOnMainThread(() => { change.SendClicked(); change.SendClicked(); }); // tapped twice quickly
             phone.Screen();
             Assert.Single(Terminal.Out.ToString().Split("PDF password successfully changed.").Skip(1));
             Assert.IsType<PreferencesView>(phone.CurrentPage);
