@@ -227,7 +227,8 @@ namespace MivoTro.Phone
         static bool IsAppBusy()
         {
             var page = PhoneScreen.CurrentPage();
-            return page != null && (page.IsBusy || PhoneScreen.Descendants(page).OfType<ActivityIndicator>().Any(a => a.IsRunning));
+            return page != null && (page.IsBusy || PhoneScreen.Descendants(page).Any(e => e is ActivityIndicator a && a.IsRunning
+                || e is ListView l && l.IsRefreshing || e is PullToRefreshLayout p && p.IsRefreshing));
         }
 
         static void Report(Exception e) => Terminal.Say($"[unhandled exception] {e}");
