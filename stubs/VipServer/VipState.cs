@@ -235,10 +235,6 @@ namespace VipServer
                 || DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
                 || DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
                 return date.Date;
-            // "dd MMMM yyyy" with the month names of another culture.
-            foreach (var culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
-                if (DateTime.TryParseExact(text, "dd MMMM yyyy", culture, DateTimeStyles.None, out date))
-                    return date.Date;
             return null;
         }
 
