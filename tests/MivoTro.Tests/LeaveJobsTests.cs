@@ -292,7 +292,7 @@ namespace MivoTro.Tests
             server.Register(phone, "jane.doe");
             Do(phone, "tap", "Apply New Leave");
             if (type != null)
-                Fill(phone, type, DateTime.Today.AddDays(days), DateTime.Today.AddDays(days), reason, false);
+                Fill(phone, type, QuietMonday(server).AddDays(days), QuietMonday(server).AddDays(days), reason, false);
 
             var form = Do(phone, "tap", button);
 
