@@ -10,7 +10,7 @@ namespace MivoTro.Utility
 	{
 		public abstract class Group<TKey>
 		{
-			#region Eventec
+			#region Events
 			public event EventHandler<SyncOpGroupEventArgs<TKey, TArg, TResult>> SyncBegin
 			{
 				add { _syncBeginEvent.Add(value); }
@@ -24,7 +24,7 @@ namespace MivoTro.Utility
 				remove { _syncEndedEvent.Remove(value); }
 			}
 			WeakEvent<SyncOpGroupEventArgs<TKey, TArg, TResult>>.Source _syncEndedEvent = new WeakEvent<SyncOpGroupEventArgs<TKey, TArg, TResult>>.Source();
-			#endregion //Eventec
+			#endregion //Events
 
 			public DataSyncOp<TArg, TResult> this[TKey key]
 			{

@@ -6,7 +6,7 @@ namespace MivoTro.Utility
 {
 	public abstract partial class DataSyncOp<TArg, TResult> : BaseDataSyncOp<TResult>
 	{
-		#region Eventec
+		#region Events
 		public event EventHandler<SyncOpEventArgs<TArg, TResult>> SyncBegin
 		{
 			add { _syncBeginEvent.Add(value); }
@@ -20,7 +20,7 @@ namespace MivoTro.Utility
 			remove { _syncEndedEvent.Remove(value); }
 		}
 		WeakEvent<SyncOpEventArgs<TArg, TResult>>.Source _syncEndedEvent = new WeakEvent<SyncOpEventArgs<TArg, TResult>>.Source();
-		#endregion //Eventec
+		#endregion //Events
 
 		#region Constructors
 		public DataSyncOp() : base() { }
