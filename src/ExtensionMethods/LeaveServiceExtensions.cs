@@ -7,10 +7,10 @@ namespace MivoTro.ExtensionMethods
     {
         public static bool IsServerBound(this LeaveApplication leave)
         {
-            return leave.State != 3
-                && leave.State != 1
-                && leave.State != 5
-                && leave.State != 4;
+            return leave.State != LeaveStatus.ApplicationError
+                && leave.State != LeaveStatus.Applying
+                && leave.State != LeaveStatus.Draft
+                && leave.State != LeaveStatus.ApplicationWarning;
         }
     }
 }
