@@ -82,8 +82,7 @@ namespace MivoTro.Utility
             }
             else if((SyncTask != null) && !SyncTask.IsCompleted)
             {
-                var syncResult = await SyncTask;
-                return syncResult;
+                return await SyncTask;
             }
             
             try
