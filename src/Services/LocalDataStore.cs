@@ -814,7 +814,7 @@ namespace MivoTro.Services
 
 		public IList<LeaveApplication> GetEmployeeLeaveHistoryForSync(string sessionId)
 		{
-			return _database.Table<LeaveApplication>().Where(x => x.SessionId == sessionId && (x.State == 2 || x.State == 4)).ToList();
+			return _database.Table<LeaveApplication>().Where(x => x.SessionId == sessionId && (x.State == LeaveStatus.ApplicationSuccess || x.State == LeaveStatus.ApplicationWarning)).ToList();
 		}
 
 		public IList<LeaveApplication> GetEmployeeLeaveHistoryAll(string sessionId)
@@ -829,7 +829,7 @@ namespace MivoTro.Services
 
 		public IList<LeaveApplication> GetEmployeeCancelledLeave(string sessionId)
 		{
-			return _database.Table<LeaveApplication>().Where(x => x.SessionId == sessionId && x.State == 6).ToList();
+			return _database.Table<LeaveApplication>().Where(x => x.SessionId == sessionId && x.State == LeaveStatus.Cancelled).ToList();
 		}
 
 		[Obsolete("Use GetEmployeePayslip(int id)")]
@@ -1163,7 +1163,7 @@ namespace MivoTro.Services
 			{
 				var applications = _database.Table<LeaveApplication>()
 				                            .Where(d => d.EndDate < fromDate
-				                                        && d.State != 5 && d.State != 3 && d.State != 1 && d.State != 7)
+				                                        && d.State != LeaveStatus.Draft && d.State != LeaveStatus.ApplicationError && d.State != LeaveStatus.Applying && d.State != LeaveStatus.Cancelling)
 				                            .ToList();
 
 				_database.BeginTransaction();

@@ -245,14 +245,14 @@ namespace MivoTro.ApiProviders.Vip
 
                 if (response.Success && response.Exceptions != null && response.Exceptions.Any())
                 {
-                    leaveApplication.State = 4; // Submitted with warnings
+                    leaveApplication.State = LeaveStatus.ApplicationWarning; // Submitted with warnings
                 }
 
                 if (response.Success)
                 {
                     if (response.Exceptions == null || !response.Exceptions.Any())
                     {
-                        leaveApplication.State = 2;
+                        leaveApplication.State = LeaveStatus.ApplicationSuccess;
 
                         if (response.Data != null)
                         {
@@ -270,7 +270,7 @@ namespace MivoTro.ApiProviders.Vip
                 
                 if (!response.Success)
                 {
-                    leaveApplication.State = 3; // Rejected
+                    leaveApplication.State = LeaveStatus.ApplicationError; // Rejected
                 }
 
                 List<LeaveException> leaveExceptions = null;
@@ -300,7 +300,7 @@ namespace MivoTro.ApiProviders.Vip
 
                 await UpdateLeaveEntriesAsync(CancellationToken.None, new[] { leaveApplication });
 
-                if (leaveApplication.State != 6)
+                if (leaveApplication.State != LeaveStatus.Cancelled)
                 {
                     // Retrieve the cancel transaction
                     string requestCancelTransaction = $"api/public/getLeaveHistoryAll/" + leaveApplication.StartDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "/" + leaveApplication.EndDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -462,32 +462,32 @@ namespace MivoTro.ApiProviders.Vip
                     case 2:
                     case 3:
                     case 4:
-                        return 2;
+                        return LeaveStatus.ApplicationSuccess;
                     case 5:
-                        return 8;
+                        return LeaveStatus.Declined;
                     case 6:
-                        return 6;
+                        return LeaveStatus.Cancelled;
                     case 7:
                     case 8:
                     case 9:
-                        return 2;
+                        return LeaveStatus.ApplicationSuccess;
                     case 10:
-                        return 8;
+                        return LeaveStatus.Declined;
                     case 11:
-                        return 2;
+                        return LeaveStatus.ApplicationSuccess;
                     case 12:
-                        return 3;
+                        return LeaveStatus.ApplicationError;
                     case 13:
                     case 14:
                     case 15:
                     case 16:
-                        return 2;
+                        return LeaveStatus.ApplicationSuccess;
                     case 17:
-                        return 4;
+                        return LeaveStatus.ApplicationWarning;
                     case 18:
-                        return 3;
+                        return LeaveStatus.ApplicationError;
                     case 19:
-                        return 4;
+                        return LeaveStatus.ApplicationWarning;
                     default:
                         return 0;
                 }
