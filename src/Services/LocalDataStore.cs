@@ -1206,7 +1206,7 @@ namespace MivoTro.Services
 				try
 				{
 					foreach (var docId in (_database.Table<Payslip>().Where(d => d.Period < fromDate || d.Period > toDate).
-						Where(d => (int)d.LocalDocStatus != 2 && d.LocalDocId != null)
+						Where(d => d.LocalDocStatus != PayslipLocalDocStatus.Downloaded && d.LocalDocId != null)
 						.Select(payslip => payslip.LocalDocId)))
 					{
 						try
@@ -1220,7 +1220,7 @@ namespace MivoTro.Services
 
 				_database.BeginTransaction();
 				_database.Table<Payslip>().Delete(d => (d.Period < fromDate || d.Period > toDate)
-					&& ((int)d.LocalDocStatus != 2 || d.LocalDocId == null));
+					&& (d.LocalDocStatus != PayslipLocalDocStatus.Downloaded || d.LocalDocId == null));
 				_database.Commit();
 				return true;
 			}
