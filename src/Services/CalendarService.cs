@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;
 using MivoTro.ApiProviders;
+using MivoTro.Constants;
 using MivoTro.EventArguments;
 using MivoTro.Interfaces;
 using MivoTro.Models;
@@ -66,7 +67,7 @@ namespace MivoTro.Services
 
 			protected override async Task<IEnumerable<UserCalendar>> InternalSyncOpAsync()
 			{
-				var calendarEntries = await _service._employeeApi.GetUserCalendarEntriesAsync(CancellationToken.None, DateTime.Now.AddYears(-1), DateTime.Now.AddYears(1));
+				var calendarEntries = await _service._employeeApi.GetUserCalendarEntriesAsync(CancellationToken.None, DateTime.Now.AddYears(GlobalConstant.DATA_RETENTION_PREVIOUS_YEARS), DateTime.Now.AddYears(GlobalConstant.DATA_RETENTION_UPCOMING_YEARS));
 				await _service._dataStore.SaveCalendarEntriesAsync(calendarEntries);
 				return calendarEntries;
 			}

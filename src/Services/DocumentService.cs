@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using MivoTro.Constants;
 using MivoTro.EventArguments;
 using MivoTro.Interfaces;
 using MivoTro.Models;
@@ -59,7 +60,7 @@ namespace MivoTro.Services
 				{
 					using (var readStream = await document.OpenReadStreamAsync(cancellationToken))
 					{
-						await readStream.CopyToAsync(writeStream, /* buffersize */ 10240, cancellationToken);
+						await readStream.CopyToAsync(writeStream, GlobalConstant.STREAM_COPY_BUFFER_SIZE, cancellationToken);
 						contentSize = writeStream.Length;
 					}
 				}

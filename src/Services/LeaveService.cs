@@ -405,7 +405,7 @@ public class LeaveService : ILeaveService {
                     // now get the submitted leave entries
                     var serverLeaveTypesTask = _service.LeaveTypesSyncOp.GetResultAsync(forceSync: true);
                     var serverLeaveEntriesTask = _service._leaveApi
-                        .GetLeaveEntriesAsync(CancellationToken.None, DateTime.Now.AddYears(-1));
+                        .GetLeaveEntriesAsync(CancellationToken.None, DateTime.Now.AddYears(GlobalConstant.DATA_RETENTION_PREVIOUS_YEARS));
                     await Task.WhenAll(new Task[] {serverLeaveTypesTask, serverLeaveEntriesTask});
                     var serverLeaveEntries = serverLeaveEntriesTask.Result;
                     if (serverLeaveEntries != null) {
@@ -531,7 +531,7 @@ public class LeaveService : ILeaveService {
         private readonly LeaveService _service;
 
         public WorkHoursSyncOpImpl(LeaveService service)
-            : base(8m) {
+            : base(GlobalConstant.DEFAULT_LEAVE_WORK_HOURS) {
             _service = service;
         }
 
@@ -546,7 +546,7 @@ public class LeaveService : ILeaveService {
 
         protected override bool TryGetLocalResult(out decimal result) {
             var localResult = _service.GetWorkHours();
-            result = localResult ?? 8m;
+            result = localResult ?? GlobalConstant.DEFAULT_LEAVE_WORK_HOURS;
             return localResult != null;
         }
     }

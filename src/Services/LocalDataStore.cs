@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using MivoTro.Constants;
 using MivoTro.EventArguments;
 using MivoTro.Interfaces;
 using MivoTro.Models;
@@ -58,8 +59,8 @@ namespace MivoTro.Services
             CreateLocalTables();
 
 			// Perform the initial maintainence tasks
-			var oldDate = DateTime.Now.AddYears(-1);
-			var newDate = DateTime.Now.AddYears(1);
+			var oldDate = DateTime.Now.AddYears(GlobalConstant.DATA_RETENTION_PREVIOUS_YEARS);
+			var newDate = DateTime.Now.AddYears(GlobalConstant.DATA_RETENTION_UPCOMING_YEARS);
 			PerformCalendarMaintenance(oldDate, newDate);
 			PerformLeaveMaintenance(oldDate, newDate);
 			PerformPayslipMaintenance(oldDate, newDate);
