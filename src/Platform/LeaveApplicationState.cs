@@ -9,7 +9,7 @@ namespace MivoTro.Platform
     {
         public const int Pending = LeaveStatus.Applying;
         public const int Error = LeaveStatus.ApplicationError;
-        public const int Rejected = LeaveStatus.ApplicationWarning;
+        public const int Warning = LeaveStatus.ApplicationWarning;
         public const int Draft = LeaveStatus.Draft;
     }
 }

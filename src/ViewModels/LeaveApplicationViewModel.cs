@@ -227,7 +227,7 @@ namespace MivoTro.ViewModels
         {
             get
             {
-                if (LeaveApplication != null && LeaveApplication.State == LeaveApplicationState.Rejected /* 4 */ && !string.IsNullOrEmpty(StatusDescription))
+                if (LeaveApplication != null && LeaveApplication.State == LeaveApplicationState.Warning /* 4 */ && !string.IsNullOrEmpty(StatusDescription))
                     return true;
 
                 return false;
@@ -244,7 +244,7 @@ namespace MivoTro.ViewModels
                 switch (LeaveApplication.State)
                 {
                     case LeaveApplicationState.Error /* 3 */: return ApolloColors.BackgroundError;
-                    case LeaveApplicationState.Rejected /* 4 */: return ApolloColors.BackgroundWarning;
+                    case LeaveApplicationState.Warning /* 4 */: return ApolloColors.BackgroundWarning;
                 }
 
                 return Color.Transparent;
@@ -257,7 +257,7 @@ namespace MivoTro.ViewModels
             {
                 if (LeaveApplication != null)
                 {
-                    if (LeaveApplication.State == LeaveApplicationState.Rejected /* 4 */ || LeaveApplication.State == LeaveApplicationState.Error /* 3 */)
+                    if (LeaveApplication.State == LeaveApplicationState.Warning /* 4 */ || LeaveApplication.State == LeaveApplicationState.Error /* 3 */)
                     {
                         if (!string.IsNullOrEmpty(StatusDescription))
                         {
