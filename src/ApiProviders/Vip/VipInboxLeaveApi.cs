@@ -61,7 +61,7 @@ namespace MivoTro.ApiProviders.Vip
                     InboxLeave leave = leaveItemsLut.GetValueOrDefault(vipLeave.LeaveTransactionID);
                     if (leave == null)
                     {
-                        leave = localLeaveEntries.FirstOrDefault(leave0 => leave0.LeaveTransactionID == vipLeave.LeaveTransactionID) ?? new InboxLeave() {SessionId = _session.Id};
+                        leave = localLeaveEntries.FirstOrDefault(localLeave => localLeave.LeaveTransactionID == vipLeave.LeaveTransactionID) ?? new InboxLeave() {SessionId = _session.Id};
                         leaveItemsLut.Add(vipLeave.LeaveTransactionID, leave);
                     }
 
