@@ -199,9 +199,7 @@ namespace MivoTro.Services
                 var serverInbox = await _service._inboxCancelledLeaveApi.GetItemsAsync(CancellationToken.None); 
 				var deletedInboxEntries = _service.GetInboxEntries().Except(serverInbox, new InboxComparer()).ToList();
 				_service._dataStore.DeleteData(deletedInboxEntries);
-                var t = _service._dataStore.SaveInboxCancelledLeaveEnteriesAsync(serverInbox); 
-
-                await t;
+                await _service._dataStore.SaveInboxCancelledLeaveEnteriesAsync(serverInbox);
                 return serverInbox;
             }
 
