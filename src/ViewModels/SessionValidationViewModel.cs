@@ -201,7 +201,7 @@ namespace MivoTro.ViewModels
                            await UserDialogs.Instance.AlertAsync(bce.Message, "Fail Biometric Authentication");
                         }
                     }
-                    catch (global::MivoTro.Exceptions.BiometricsHardwareException bhe)
+                    catch (BiometricsHardwareException bhe)
                     {
                         await UserDialogs.Instance.AlertAsync(bhe.Message, "Fail Biometric Authentication");
                         _sessionService.SetFingerprintEnrollment(SessionId, false);

@@ -298,7 +298,7 @@ namespace MivoTro.ViewModels
                 var permissionStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Camera);
                 if (permissionStatus != PermissionStatus.Granted)
                 {
-                    permissionStatus = await global::MivoTro.Utility.Permission.Checker(Permission.Camera);
+                    permissionStatus = await Utility.Permission.Checker(Permission.Camera);
                 }
                 if (permissionStatus != PermissionStatus.Granted) 
                     return;
@@ -318,7 +318,7 @@ namespace MivoTro.ViewModels
 
         private Dictionary<string, SessionInfo.BasicInfo> CreateSessionDictionary()
         {
-            var repeatedFormattedSessionCounter = new Dictionary<string, List<global::MivoTro.Models.SessionInfo.BasicInfo>>();
+            var repeatedFormattedSessionCounter = new Dictionary<string, List<SessionInfo.BasicInfo>>();
             foreach (var sessionInfo in _dataStore.GetAllSessionBasicInfo())
             {
                 (repeatedFormattedSessionCounter.GetValueOrAddNew(sessionInfo.CompanyName + " (as " + sessionInfo.UserName + ")")).Add(sessionInfo);
