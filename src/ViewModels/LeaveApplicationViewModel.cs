@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
+using MivoTro.Constants;
 using MivoTro.Core;
 using MivoTro.Controls.ApolloStyle;
 using MivoTro.EventArguments;
@@ -317,7 +318,7 @@ namespace MivoTro.ViewModels
 
         private bool _submitIsEnabled;
 
-        private decimal _workHours = 8M;
+        private decimal _workHours = GlobalConstant.DEFAULT_LEAVE_WORK_HOURS;
 
         private bool _isLeaveTypeListRefreshing;
         private bool _isLeaveReasonListRefreshing;
@@ -362,7 +363,7 @@ namespace MivoTro.ViewModels
 
             _leaveService.WorkHoursSyncOp.SyncEnded += (s, e) =>
             {
-                _workHours = _leaveService.GetWorkHours() ?? 8;
+                _workHours = _leaveService.GetWorkHours() ?? GlobalConstant.DEFAULT_LEAVE_WORK_HOURS;
 
                 UpdateIsLeaveTypeListRefreshingFlag();
                 UpdateIsLoadingFlag();
