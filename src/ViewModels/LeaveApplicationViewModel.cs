@@ -435,7 +435,7 @@ namespace MivoTro.ViewModels
                         if (area > MaxAreaOfImageAllowedByServer)
                         {
                             // resize to max attachment area
-                            var f = Math.Sqrt(MaxAreaOfImageAllowedByServer / (double)area);
+                            var f = Math.Sqrt(MaxAreaOfImageAllowedByServer / area);
 
                             var w = (int)(f * image.Width);
                             var h = (int)(f * image.Height);
