@@ -217,7 +217,7 @@ namespace MivoTro.ViewModels
         {
             get
             {
-                if (LeaveApplication != null && LeaveApplication.State == LeaveApplicationState.Error /* 3 */ && !string.IsNullOrEmpty(StatusDescription))
+                if (LeaveApplication != null && LeaveApplication.State == LeaveApplicationState.Error && !string.IsNullOrEmpty(StatusDescription))
                     return true;
 
                 return false;
@@ -228,7 +228,7 @@ namespace MivoTro.ViewModels
         {
             get
             {
-                if (LeaveApplication != null && LeaveApplication.State == LeaveApplicationState.Warning /* 4 */ && !string.IsNullOrEmpty(StatusDescription))
+                if (LeaveApplication != null && LeaveApplication.State == LeaveApplicationState.Warning && !string.IsNullOrEmpty(StatusDescription))
                     return true;
 
                 return false;
@@ -244,8 +244,8 @@ namespace MivoTro.ViewModels
 
                 switch (LeaveApplication.State)
                 {
-                    case LeaveApplicationState.Error /* 3 */: return ApolloColors.BackgroundError;
-                    case LeaveApplicationState.Warning /* 4 */: return ApolloColors.BackgroundWarning;
+                    case LeaveApplicationState.Error: return ApolloColors.BackgroundError;
+                    case LeaveApplicationState.Warning: return ApolloColors.BackgroundWarning;
                 }
 
                 return Color.Transparent;
@@ -258,7 +258,7 @@ namespace MivoTro.ViewModels
             {
                 if (LeaveApplication != null)
                 {
-                    if (LeaveApplication.State == LeaveApplicationState.Warning /* 4 */ || LeaveApplication.State == LeaveApplicationState.Error /* 3 */)
+                    if (LeaveApplication.State == LeaveApplicationState.Warning || LeaveApplication.State == LeaveApplicationState.Error)
                     {
                         if (!string.IsNullOrEmpty(StatusDescription))
                         {
