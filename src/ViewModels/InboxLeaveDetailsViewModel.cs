@@ -230,7 +230,7 @@ namespace MivoTro.ViewModels
         {
             await GuardExceptionAsync(() =>
             {
-                var toast = UserDialogs.Instance.AlertAsync(Leave.ExtraInformation, "More Info");
+                UserDialogs.Instance.AlertAsync(Leave.ExtraInformation, "More Info");
             });
         }
 

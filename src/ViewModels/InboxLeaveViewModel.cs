@@ -222,8 +222,7 @@ namespace MivoTro.ViewModels
                     var selectedLeaveItems = new List<LeaveViewModel>();
                     foreach (var groupItem in InboxGroupItems)
                     {
-                        var selected = groupItem.Where(g => g.SelectedItem);
-                        selectedLeaveItems.AddRange(selected);
+                        selectedLeaveItems.AddRange(groupItem.Where(g => g.SelectedItem));
                     }
 
                     foreach (var item in selectedLeaveItems)
@@ -244,8 +243,7 @@ namespace MivoTro.ViewModels
                     var selectedLeaveItems = new List<LeaveViewModel>();
                     foreach (var groupItem in InboxGroupItems)
                     {
-                        var selected = groupItem.Where(g => g.SelectedItem);
-                        selectedLeaveItems.AddRange(selected);
+                        selectedLeaveItems.AddRange(groupItem.Where(g => g.SelectedItem));
                     }
 
                     foreach (var item in selectedLeaveItems)

@@ -460,14 +460,12 @@ namespace MivoTro.ViewModels
 
                 var attachment = await _leaveService.SaveAttachmentLocalAsync(CancellationToken.None, document);
 
-                var la = new LeaveAttachment
+                _attachmentContainer.AddAttachment(new LeaveAttachment
                 {
                     DocumentId = attachment.Id,
                     DocumentName = attachment.Name,
                     AttachmentSent = false
-                };
-
-                _attachmentContainer.AddAttachment(la);
+                });
             }
             catch (Exception ex)
             {
@@ -556,9 +554,7 @@ namespace MivoTro.ViewModels
             else
                 deviceRegistrationTrimmed = "0000";
 
-            var referenceNumber = "D" + DateTime.Now.ToString("yyyyMMddHHmmss") + "M" + deviceRegistrationTrimmed;
-
-            return referenceNumber;
+            return "D" + DateTime.Now.ToString("yyyyMMddHHmmss") + "M" + deviceRegistrationTrimmed;
         }
 
         private async void Submit(object obj)
