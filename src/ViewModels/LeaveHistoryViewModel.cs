@@ -149,19 +149,19 @@ namespace MivoTro.ViewModels
 
             return listViewModel;
         }
-        private async Task DeleteLeaveApplication(LeaveViewModel cancelLeave)
+        private async Task DeleteLeaveApplication(LeaveViewModel deleteLeave)
         {
             await GuardExceptionAsync (async () =>
             {
-                if (cancelLeave.Leave.IsServerBound())
+                if (deleteLeave.Leave.IsServerBound())
                     return;
                 
-                var deleteRecord = await PromptAlert("Delete Leave?", "Ref# " + cancelLeave.Leave.ReferenceNumber + " will be deleted from the history." + System.Environment.NewLine + System.Environment.NewLine + "Confirm to continue?",
+                var deleteRecord = await PromptAlert("Delete Leave?", "Ref# " + deleteLeave.Leave.ReferenceNumber + " will be deleted from the history." + System.Environment.NewLine + System.Environment.NewLine + "Confirm to continue?",
                     "Yes", "No");
                 
                 if (deleteRecord)
                 {
-                    _leaveService.DeleteLeave(cancelLeave.Leave.Id);
+                    _leaveService.DeleteLeave(deleteLeave.Leave.Id);
                     RefreshLocalLeaveHistory();
                 }
             });
