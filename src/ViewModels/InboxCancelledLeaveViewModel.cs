@@ -623,11 +623,11 @@ namespace MivoTro.ViewModels
                     foreach (var itemGroup in InboxGroupItems)
                     {
                         // Retrieve all by condition from Selected or [itemGroup].
-                        var loList = from g in itemGroup
-                                     where g.SelectedItem
-                                     select g;
+                        var selectedItems = from g in itemGroup
+                                            where g.SelectedItem
+                                            select g;
 
-                        inboxDataList.AddRange(loList);
+                        inboxDataList.AddRange(selectedItems);
                     }
 
                     // Submit each selected leave.
@@ -653,11 +653,11 @@ namespace MivoTro.ViewModels
                     foreach (var itemGroup in InboxGroupItems)
                     {
                         // Retrieve all by condition from Selected or [itemGroup].
-                        var loList = from g in itemGroup
-                                     where g.SelectedItem
-                                     select g;
+                        var selectedItems = from g in itemGroup
+                                            where g.SelectedItem
+                                            select g;
 
-                        inboxDataList.AddRange(loList);
+                        inboxDataList.AddRange(selectedItems);
                     }
 
                     // Submit each selected leave.

@@ -151,13 +151,13 @@ namespace MivoTro.ViewModels
             }
             else
             {
-                var holder = _fullList.Where(x => (x.EmployeeDescription.NullToEmpty().IndexOf(_searchText, StringComparison.CurrentCultureIgnoreCase) >= 0) ||
+                var filteredResult = _fullList.Where(x => (x.EmployeeDescription.NullToEmpty().IndexOf(_searchText, StringComparison.CurrentCultureIgnoreCase) >= 0) ||
                                              (x.LeaveDescription.NullToEmpty().IndexOf(_searchText, StringComparison.CurrentCultureIgnoreCase) >= 0) ||
                                              (x.LeaveRangeDisplay.NullToEmpty().IndexOf(_searchText, StringComparison.CurrentCultureIgnoreCase) >= 0) ||
                                              (x.Leave.FromDate.Day.ToString().NullToEmpty().IndexOf(_searchText, StringComparison.CurrentCultureIgnoreCase) >= 0) ||
                                              (x.Leave.FromDate.DayOfWeek.ToString().NullToEmpty().IndexOf(_searchText, StringComparison.CurrentCultureIgnoreCase) >= 0));
 
-                InboxGroupItems = PerformInboxGrouping(holder);
+                InboxGroupItems = PerformInboxGrouping(filteredResult);
             }
 
             SubscribeInboxEvent();
