@@ -22,8 +22,7 @@ namespace MivoTro.Controls
             switch (newState)
             {
                 case ListCheckState.None:
-                    var wc = ((ListCheckbox)bindable);
-                    wc.uxTickImage.IsVisible = false;
+                    ((ListCheckbox)bindable).uxTickImage.IsVisible = false;
                     color = StateColor.None;
                     break;
                 case ListCheckState.Partial:
