@@ -33,7 +33,7 @@ namespace MivoTro.Views
             {
                 VerticalOptions = LayoutOptions.FillAndExpand, 
                 HorizontalOptions = LayoutOptions.FillAndExpand, 
-                Source = Device.RuntimePlatform == Device.Android ? (ImageSource)"IntroPortrait.png" : (ImageSource)"IntroLandscape.png",
+                Source = Device.RuntimePlatform == Device.Android ? "IntroPortrait.png" : "IntroLandscape.png",
                 Aspect = Aspect.AspectFill,
                 Scale = 1.0
             }, 0, 3, 0, 3);
