@@ -7,7 +7,6 @@ using MivoTro.EventArguments;
 using MivoTro.Controls.ApolloStyle;
 using MivoTro.Converters;
 using MivoTro.ExtensionMethods;
-using DynamicResource = MivoTro.Sage;
 
 namespace MivoTro.Views
 {
@@ -56,7 +55,7 @@ namespace MivoTro.Views
                 WidthRequest = 60,
                 HeightRequest = 20,
                 Margin = 10,
-                Style = DynamicResource.ItemDescriptionViewCellLabelStyle,
+                Style = Sage.ItemDescriptionViewCellLabelStyle,
                 AutomationId = "uxCheckboxLabel",
             });
 
@@ -255,7 +254,7 @@ namespace MivoTro.Views
                     {
                         (uxEmployeeName = new Label
                         {
-                            Style = DynamicResource.ItemViewCellLabelStyle,
+                            Style = Sage.ItemViewCellLabelStyle,
                             LineBreakMode = LineBreakMode.TailTruncation,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             FontAttributes = FontAttributes.Bold,
@@ -264,7 +263,7 @@ namespace MivoTro.Views
                         }),
                         (uxTotalLeaves = new Label
                         {
-                            Style = DynamicResource.ItemViewCellLabelStyle,
+                            Style = Sage.ItemViewCellLabelStyle,
                             LineBreakMode = LineBreakMode.TailTruncation,
                             VerticalOptions = LayoutOptions.Center,
                             AutomationId = "uxTotalLeaves",
@@ -317,7 +316,7 @@ namespace MivoTro.Views
 
                 uxView.Children.Add(uxLeaveType = new Label
                 {
-                    Style = DynamicResource.ItemViewCellLabelStyle,
+                    Style = Sage.ItemViewCellLabelStyle,
                     LineBreakMode = LineBreakMode.TailTruncation,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.End,
@@ -390,13 +389,13 @@ namespace MivoTro.Views
                         },
                         (uxLeaveRange = new Label
                         {
-                            Style = DynamicResource.ItemDescriptionViewCellLabelStyle,
+                            Style = Sage.ItemDescriptionViewCellLabelStyle,
                             VerticalOptions = LayoutOptions.Center,
                             LineBreakMode = LineBreakMode.WordWrap,
                         }),
                         (uxUnitsCaptured = new Label
                         {
-                            Style = DynamicResource.ItemDescriptionViewCellLabelStyle,
+                            Style = Sage.ItemDescriptionViewCellLabelStyle,
                             VerticalOptions = LayoutOptions.Center,
                         }),
                     }
