@@ -146,7 +146,7 @@ namespace MivoTro.Views
                         }
                     },
 
-                    new Grid().Assign(out Grid _gridTwo)
+                    new Grid().Assign(out Grid attachmentsGrid)
                     .Also(
                         assign: grid => {
                             grid.ColumnDefinitions.Add(
@@ -212,8 +212,8 @@ namespace MivoTro.Views
                 }
             };
 
-            _gridTwo.Children.Add(uxAttachments = new global::MivoTro.Controls.FlowLayout() { }, 0, 0);
-            _gridTwo.Children.Add(uxImage = new Image
+            attachmentsGrid.Children.Add(uxAttachments = new global::MivoTro.Controls.FlowLayout() { }, 0, 0);
+            attachmentsGrid.Children.Add(uxImage = new Image
             {
                 BackgroundColor = Color.Transparent,
                 Source = ApolloImages.IconNewAttachment,
