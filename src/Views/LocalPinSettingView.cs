@@ -182,7 +182,7 @@ namespace MivoTro.Views
                 var statusSize = uxFingerprintStatus.Measure(width - Spacing - iconSize.Width, height, MeasureFlags.IncludeMargins).Request;
                 var captionSize = uxFingerprintText.Measure(width - Spacing - iconSize.Width - Spacing - statusSize.Width - StatusAllowance, height, MeasureFlags.IncludeMargins).Request;
 
-                var xx = (double)width;
+                var xx = width;
 
                 xx -= iconSize.Width;
                 uxActionNextIcon.Layout(new Rectangle(xx + uxActionNextIcon.Margin.Left, (height - iconSize.Height)/2 + uxActionNextIcon.Margin.Top, iconSize.Width - uxActionNextIcon.Margin.Left - uxActionNextIcon.Margin.Right, iconSize.Height - uxActionNextIcon.Margin.Top - uxActionNextIcon.Margin.Bottom));
