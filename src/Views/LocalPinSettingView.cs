@@ -182,20 +182,20 @@ namespace MivoTro.Views
                 var statusSize = uxFingerprintStatus.Measure(width - Spacing - iconSize.Width, height, MeasureFlags.IncludeMargins).Request;
                 var captionSize = uxFingerprintText.Measure(width - Spacing - iconSize.Width - Spacing - statusSize.Width - StatusAllowance, height, MeasureFlags.IncludeMargins).Request;
 
-                var xx = width;
+                var offsetX = width;
 
-                xx -= iconSize.Width;
-                uxActionNextIcon.Layout(new Rectangle(xx + uxActionNextIcon.Margin.Left, (height - iconSize.Height)/2 + uxActionNextIcon.Margin.Top, iconSize.Width - uxActionNextIcon.Margin.Left - uxActionNextIcon.Margin.Right, iconSize.Height - uxActionNextIcon.Margin.Top - uxActionNextIcon.Margin.Bottom));
+                offsetX -= iconSize.Width;
+                uxActionNextIcon.Layout(new Rectangle(offsetX + uxActionNextIcon.Margin.Left, (height - iconSize.Height)/2 + uxActionNextIcon.Margin.Top, iconSize.Width - uxActionNextIcon.Margin.Left - uxActionNextIcon.Margin.Right, iconSize.Height - uxActionNextIcon.Margin.Top - uxActionNextIcon.Margin.Bottom));
 
-                xx -= Spacing;
+                offsetX -= Spacing;
 
-                xx -= statusSize.Width + StatusAllowance;
-                uxFingerprintStatus.Layout(new Rectangle(xx + uxFingerprintStatus.Margin.Left, (height - statusSize.Height)/2 + uxFingerprintStatus.Margin.Top, statusSize.Width + StatusAllowance - uxFingerprintStatus.Margin.Left - uxFingerprintStatus.Margin.Right, statusSize.Height - uxFingerprintStatus.Margin.Top - uxFingerprintStatus.Margin.Bottom));
+                offsetX -= statusSize.Width + StatusAllowance;
+                uxFingerprintStatus.Layout(new Rectangle(offsetX + uxFingerprintStatus.Margin.Left, (height - statusSize.Height)/2 + uxFingerprintStatus.Margin.Top, statusSize.Width + StatusAllowance - uxFingerprintStatus.Margin.Left - uxFingerprintStatus.Margin.Right, statusSize.Height - uxFingerprintStatus.Margin.Top - uxFingerprintStatus.Margin.Bottom));
 
-                xx -= Spacing;
+                offsetX -= Spacing;
 
 
-                uxFingerprintText.Layout(new Rectangle(uxFingerprintText.Margin.Left, (height - captionSize.Height)/2 + uxFingerprintText.Margin.Top, xx - uxFingerprintText.Margin.Left - uxFingerprintText.Margin.Right, captionSize.Height - uxFingerprintText.Margin.Top - uxFingerprintText.Margin.Bottom));
+                uxFingerprintText.Layout(new Rectangle(uxFingerprintText.Margin.Left, (height - captionSize.Height)/2 + uxFingerprintText.Margin.Top, offsetX - uxFingerprintText.Margin.Left - uxFingerprintText.Margin.Right, captionSize.Height - uxFingerprintText.Margin.Top - uxFingerprintText.Margin.Bottom));
             }
 
             protected override void OnChildMeasureInvalidated()
