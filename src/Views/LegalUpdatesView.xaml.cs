@@ -170,8 +170,7 @@ namespace MivoTro.Views
 
             termsLayout.GestureRecognizers.Add(tapGesture);
 
-            var stackLayout = new ScrollView { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, Content = grid };
-            Content = stackLayout;
+            Content = new ScrollView { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, Content = grid };
         }
     }
 }
