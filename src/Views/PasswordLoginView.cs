@@ -105,8 +105,7 @@ namespace MivoTro.Views
 			using (var response = await client.GetAsync(uri))
 			{
 				response.EnsureSuccessStatusCode();
-				DtoUserInfo result = JsonConvert.DeserializeObject<DtoUserInfo>(await response.Content.ReadAsStringAsync());
-				return result;
+				return JsonConvert.DeserializeObject<DtoUserInfo>(await response.Content.ReadAsStringAsync());
 			}
 		}
 
@@ -125,8 +124,7 @@ namespace MivoTro.Views
 			using (var response = await client.GetAsync(uri))
 			{
 				response.EnsureSuccessStatusCode();
-				string result = await response.Content.ReadAsStringAsync();
-				return result;
+				return await response.Content.ReadAsStringAsync();
 			}
 		}
 
