@@ -145,7 +145,7 @@ namespace MivoTro.Views
                 uxPayRun.SetBinding(Label.TextProperty, "PayRun", stringFormat: "Payrun:{0}");
                 uxType.SetBinding(Label.TextProperty, "PayslipType", stringFormat: "Type:{0}");
 
-                uxAction.SetBinding(Image.SourceProperty, "LocalDocStatus", converter: new LocalDocStatusToActionTextConverter());
+                uxAction.SetBinding(Image.SourceProperty, "LocalDocStatus", converter: new LocalDocStatusToActionIconConverter());
                 uxAction.SetBinding(Image.IsEnabledProperty, "LocalDocStatus", converter: new LocalDocStatusToActionEnabledConverter());
                 uxAction.BouncyTapped("ActionCommand");
 
@@ -156,7 +156,7 @@ namespace MivoTro.Views
             }
 
 
-            class LocalDocStatusToActionTextConverter : IValueConverter
+            class LocalDocStatusToActionIconConverter : IValueConverter
             {
                 public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
                 {
