@@ -18,8 +18,8 @@ namespace MivoTro.Controls.Stackem
 
         private static void TextPropertyBindingPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var thizz = (TextEntryStackem)bindable;
-            thizz._textPropertyReentrantPreventer.Guard(() => thizz.uxEntry.Text = (string)newValue);
+            var stackem = (TextEntryStackem)bindable;
+            stackem._textPropertyReentrantPreventer.Guard(() => stackem.uxEntry.Text = (string)newValue);
         }
 
         public string Text
